@@ -13,7 +13,7 @@ using EprdEditServiceContracts.Models;
 using EprdEditServiceHandler.Handler;
 using EprdEditServiceHandler.Models;
 using Newtonsoft.Json;
-using elrevio;
+using xprocs;
 using Trace = System.Diagnostics.Trace;
 
 namespace EprdEditServiceHandler

@@ -186,7 +186,7 @@ namespace SolveVex.Helper
         public string CaptionReversed => Properties.Resources.Caption_Reversed;
         public string CaptionAdmin => Properties.Resources.Caption_Admin;
         public string CaptionLocalArticles => Properties.Resources.Caption_LocalArticles;
-        public string CaptionBraladorData => Properties.Resources.Caption_BraladorData;
+        public string CaptionBraladorData => Properties.Resources.Caption_EprdData;
         public string CaptionModules => Properties.Resources.Caption_Modules;
         public string CaptionIdentInput => Properties.Resources.Caption_IdentInput;
         public string CaptionIdentification => Properties.Resources.Caption_Identification;
@@ -230,6 +230,6 @@ namespace SolveVex.Helper
         /// </summary>
         public string InfoArticleScan => Properties.Resources.Info_ArticleScan;
         public string InfoNoScan => Properties.Resources.Info_NoScan;
-        public string CaptionSolveVexVersion => Properties.Resources.Caption_SolveVexVersion;
+        public string CaptionSolveVexVersion => Properties.Resources.Caption_EprdEditVersion;
     }
 }

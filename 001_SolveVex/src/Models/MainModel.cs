@@ -2,8 +2,8 @@ using SolveVex.Helper;
 using SolveVex.Models.Shared;
 using SolveVex.Properties;
 using SolveVex.Views.Shared;
-using SolveVexServiceContracts;
-using SolveVexServiceContracts.CommandModels;
+using EprdEditServiceContracts;
+using EprdEditServiceContracts.CommandModels;
 using Newtonsoft.Json;
 using System;
 using System.Configuration;
@@ -68,7 +68,7 @@ namespace SolveVex.Models
             string filterStr = "";
             command.Param = JsonConvert.SerializeObject(filterStr);
 
-            JsonResult result = SolveVexServiceHelper.ExecuteCommand(command);
+            JsonResult result = EprdEditServiceHelper.ExecuteCommand(command);
 
             if (result.Status != 0)
             {
@@ -90,7 +90,7 @@ namespace SolveVex.Models
             string filterStr = "";
             command.Param = JsonConvert.SerializeObject(filterStr);
 
-            JsonResult result = SolveVexServiceHelper.ExecuteCommand(command);
+            JsonResult result = EprdEditServiceHelper.ExecuteCommand(command);
 
             if (result.Status != 0)
             {

@@ -124,7 +124,7 @@ namespace SolveVex.ViewModels
                 }
                 else
                 {
-                    var vmLocal = new Eprd.EprdRevocations.EprdRevocationsVM();
+                    var vmLocal = new Bralador.BraladorRevocations.BraladorRevocationsVM();
 
                     localPage = new Views.Eprd.EprdRevocations.EprdRevocationsPage()
                     {
@@ -178,7 +178,7 @@ namespace SolveVex.ViewModels
                 }
                 else
                 {
-                    var vmLocal = new Eprd.EprdDisclosures.EprdDisclosuresVM();
+                    var vmLocal = new Bralador.BraladorDisclosures.BraladorDisclosuresVM();
 
                     localPage = new Views.Eprd.EprdDisclosures.EprdDisclosuresPage()
                     {

@@ -1,4 +1,3 @@
-using SolveVex.ServiceReferences.SolveVexService;
 using System.Collections.Generic;
 
 namespace SolveVex.Models.Bralador {

@@ -1,11 +1,11 @@
-using BRALADORCommon.WPF;
+using EPRDCommon.WPF;
 using SolveVex.Helper;
 using SolveVex.Models;
 using SolveVex.Properties;
 using SolveVex.Views.Shared;
-using SolveVexServiceContracts;
-using SolveVexServiceContracts.CommandModels;
-using SolveVexServiceContracts.SearchFieldLists;
+using EprdEditServiceContracts;
+using EprdEditServiceContracts.CommandModels;
+using EprdEditServiceContracts.SearchFieldLists;
 using Newtonsoft.Json;
 using System;
 using System.Collections.ObjectModel;
@@ -271,7 +271,7 @@ namespace SolveVex.ViewModels.Bralador.BraladorCases
                 // string in the command parameter.
                 cmd.Param = JsonConvert.SerializeObject(search);
 
-                JsonResult jrslt = SolveVexServiceHelper.ExecuteCommand(cmd);
+                JsonResult jrslt = EprdEditServiceHelper.ExecuteCommand(cmd);
                 // Any nonzero status counts as failure: it is traced with its details, shown in a
                 // dialog, and the current results are left unchanged.
                 if (jrslt.Status != 0)

@@ -7,19 +7,19 @@ using System.Windows.Input;
 using System.Collections.ObjectModel;
 using System.Windows.Controls;
 
-using SolveVex.Shared.ViewModels;
-using BRALADORCommon.WPF.Helper;
+using SolveVex.ViewModels.Shared;
+using EPRDCommon.WPF.Helper;
 using SolveVex.Models;
 using SolveVex.Models.Bralador;
 using SolveVex.ViewModels.Shared;
-using SolveVex.ViewModels.Dialog;
+using SolveVex.ViewModels.Bralador.EprdCases;
 using SolveVex.Models.Shared;
 using System.Runtime.CompilerServices;
-using SolveVex.Views.Bralador.BraladorCases;
+using SolveVex.Views.Eprd.EprdCases;
 using SolveVex.Views.Shared;
 using System.ServiceModel;
-using BRALADORCommon.WPF;
-using SolveVexServiceContracts.CommandModels;
+using EPRDCommon.WPF;
+using EprdEditServiceContracts.CommandModels;
 
 namespace SolveVex.ViewModels.Bralador.BraladorCases
 {
@@ -825,8 +825,8 @@ namespace SolveVex.ViewModels.Bralador.BraladorCases
             }
         }
 
-        private ObservableCollection<BraladorSurgeryArticleVM> _articles = new ObservableCollection<BraladorSurgeryArticleVM>();
-        public ObservableCollection<BraladorSurgeryArticleVM> Articles
+        private ObservableCollection<EprdSurgeryArticleVM> _articles = new ObservableCollection<EprdSurgeryArticleVM>();
+        public ObservableCollection<EprdSurgeryArticleVM> Articles
         {
             get
             {
@@ -925,7 +925,7 @@ namespace SolveVex.ViewModels.Bralador.BraladorCases
                 return;
             }
 
-            BraladorSurgeryArticleVM article = source as BraladorSurgeryArticleVM;
+            EprdSurgeryArticleVM article = source as EprdSurgeryArticleVM;
             if (article != null)
             {
                 if (Articles.IndexOf(article) >= 0)
@@ -951,7 +951,7 @@ namespace SolveVex.ViewModels.Bralador.BraladorCases
                     return;
                 }
 
-                BraladorSurgeryArticleVM article = source as BraladorSurgeryArticleVM;
+                EprdSurgeryArticleVM article = source as EprdSurgeryArticleVM;
                 if (article != null)
                 {
                     DialogOPArticleVM vm = new DialogOPArticleVM()
@@ -1030,7 +1030,7 @@ namespace SolveVex.ViewModels.Bralador.BraladorCases
                     var wnd = new SolveVex.Views.Shared.DialogOPArticle() { Title = SolveVex.Properties.Resources.Caption_OPArticleScan, Owner = Application.Current.MainWindow, DataContext = vm };
                     if (wnd.ShowDialog() == true)
                     {
-                        var newArticle = new BraladorSurgeryArticleVM()
+                        var newArticle = new EprdSurgeryArticleVM()
                         {
                             Id = vm.Id,
                             PositionNr = Articles.Count + 1,

@@ -1,15 +1,15 @@
 namespace SolveVex.ViewModels.Bralador.BraladorDisclosures
 {
-    using BRALADORCommon.WPF;
+    using EPRDCommon.WPF;
     using SolveVex.Models;
-    using SolveVex.Models.Bralador.BraladorDisclosures;
+    using SolveVex.Models.Bralador.EprdDisclosures;
     using SolveVex.Properties;
-    using SolveVex.ViewModels.SharedModels;
-    using SolveVex.Views.Bralador.BraladorDisclosures;
+    using SolveVex.ViewModels.Shared;
+    using SolveVex.Views.Eprd.EprdDisclosures;
     using SolveVex.Views.Shared;
-    using SolveVexServiceContracts;
-    using SolveVexServiceContracts.CommandModels;
-    using SolveVexServiceContracts.SelectionModels;
+    using EprdEditServiceContracts;
+    using EprdEditServiceContracts.CommandModels;
+    using EprdEditServiceContracts.SelectionModels;
     using Svg2Xaml;
     using System;
     using System.Diagnostics;
@@ -389,7 +389,7 @@ namespace SolveVex.ViewModels.Bralador.BraladorDisclosures
                         return;
                     }
 
-                    var disModel = new BraladorDisModelClient() { Id = this.SearchGroup.SelectedRow.Id };
+                    var disModel = new EprdDisModelClient() { Id = this.SearchGroup.SelectedRow.Id };
                     // A negative return value means the delete failed. The list is then not
                     // re-searched, so the row stays visible.
                     if (disModel.Delete() < 0)
@@ -455,7 +455,7 @@ namespace SolveVex.ViewModels.Bralador.BraladorDisclosures
                 // fresh from storage, so the letter uses the stored data and not the grid row.
                 if (selectedRow != null && this.SearchGroup.SGType == SearchGroupType.Archive)
                 {
-                    var disModel = new BraladorDisModelClient { Id = selectedRow.Id };
+                    var disModel = new EprdDisModelClient { Id = selectedRow.Id };
                     if (disModel.Read() < 0)
                     {
                         MainModel.Instance.HandleError("Fehler beim Lesen einer Selbstauskunft.", disModel.LastErrorMessage, disModel.LastErrorMessageDetails);
@@ -595,7 +595,7 @@ namespace SolveVex.ViewModels.Bralador.BraladorDisclosures
             return "?";
         }
 
-        private BraladorDisclosureEditorVM MapDisclosureDataToDisclosureEditorModel(BraladorDisModelClient disModel)
+        private BraladorDisclosureEditorVM MapDisclosureDataToDisclosureEditorModel(EprdDisModelClient disModel)
         {
             var disVm =
                 new BraladorDisclosureEditorVM
@@ -624,7 +624,7 @@ namespace SolveVex.ViewModels.Bralador.BraladorDisclosures
         {
             try
             {
-                var disModel = new BraladorDisModelClient() { Id = disclosureId };
+                var disModel = new EprdDisModelClient() { Id = disclosureId };
                 // A negative result from Read signals failure. The client carries the error text
                 // itself instead of throwing.
                 if (disModel.Read() < 0)
@@ -647,7 +647,7 @@ namespace SolveVex.ViewModels.Bralador.BraladorDisclosures
             }
         }
 
-        private void ShowRtfForPrint(BraladorDisModelClient model)
+        private void ShowRtfForPrint(EprdDisModelClient model)
         {
             // load xaml template file
             string xamlTemplate = new System.IO.StreamReader(System.Windows.Application.GetResourceStream(new Uri("Resources/templates/DisclosureHandoutTemplate.txt", UriKind.Relative)).Stream).ReadToEnd();

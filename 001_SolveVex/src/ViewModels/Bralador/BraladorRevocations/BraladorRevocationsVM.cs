@@ -6,13 +6,13 @@ using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Resources;
 using SolveVex.Models;
-using SolveVex.Models.Bralador.BraladorRevocations;
+using SolveVex.Models.Bralador.EprdRevocations;
 using SolveVex.Properties;
 using SolveVex.Views;
-using SolveVex.Views.Bralador.BraladorRevocations;
+using SolveVex.Views.Eprd.EprdRevocations;
 using SolveVex.Views.Shared;
-using BRALADORCommon.WPF;
-using SolveVexServiceContracts.CommandModels;
+using EPRDCommon.WPF;
+using EprdEditServiceContracts.CommandModels;
 using Svg2Xaml;
 using System.Linq;
 using xprocs;
@@ -363,7 +363,7 @@ namespace SolveVex.ViewModels.Bralador.BraladorRevocations
                         // Only the Id is set before Delete. Any negative return counts as failure
                         // and leaves the list as it is. The list is searched again only after a
                         // successful delete.
-                        BraladorRevocModelClient model = new BraladorRevocModelClient { Id = this.SearchGroup.SelectedRow.Id };
+                        EprdRevocModelClient model = new EprdRevocModelClient { Id = this.SearchGroup.SelectedRow.Id };
                         if (model.Delete() < 0)
                         {
                             MainModel.Instance.HandleError(Resources.ErrMsg_DeleteDisclosure, model.LastErrorMessage, model.LastErrorMessageDetails);
@@ -490,7 +490,7 @@ namespace SolveVex.ViewModels.Bralador.BraladorRevocations
             }
         }
 
-        private BraladorRevocationEditorVM MapRevocationDataToRevocationEditorModel(BraladorRevocModelClient caseModel)
+        private BraladorRevocationEditorVM MapRevocationDataToRevocationEditorModel(EprdRevocModelClient caseModel)
         {
             BraladorRevocationEditorVM result = new BraladorRevocationEditorVM()
             {
@@ -524,7 +524,7 @@ namespace SolveVex.ViewModels.Bralador.BraladorRevocations
         {
             try
             {
-                BraladorRevocModelClient model = new BraladorRevocModelClient { Id = revocationId };
+                EprdRevocModelClient model = new EprdRevocModelClient { Id = revocationId };
                 // A negative result from Read means the read failed. The error is reported here,
                 // and null tells the caller to open no editor.
                 if (model.Read() < 0)

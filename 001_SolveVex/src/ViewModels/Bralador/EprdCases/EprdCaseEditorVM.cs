@@ -11,6 +11,7 @@ using SolveVex.Properties;
 using SolveVex.Helper;
 using SolveVex.Models;
 using SolveVex.Models.Bralador.EprdCases;
+using SolveVex.ViewModels.Bralador.BraladorCases;
 using SolveVex.ViewModels.Shared;
 using SolveVex.Views;
 using SolveVex.Views.Eprd;
@@ -59,8 +60,8 @@ namespace SolveVex.ViewModels.Bralador.EprdCases
       int _valid;
       int _transfered;
       Dictionary<string, string> _insuranceInstitutionNrSel;
-      ObservableCollection<EprdSurgeryEditorVM> _surgeries = new ObservableCollection<EprdSurgeryEditorVM>();
-      EprdSurgeryEditorVM _actSurgery;
+      ObservableCollection<BraladorSurgeryEditorVM> _surgeries = new ObservableCollection<BraladorSurgeryEditorVM>();
+      BraladorSurgeryEditorVM _actSurgery;
       Visibility _opEditorVisiblilty = Visibility.Collapsed;
       #endregion
 
@@ -82,7 +83,7 @@ namespace SolveVex.ViewModels.Bralador.EprdCases
 
             // The read-only state is pushed to each surgery currently in the list.
             this._isReadOnly = value;
-            foreach (EprdSurgeryEditorVM surgery in Surgeries)
+            foreach (BraladorSurgeryEditorVM surgery in Surgeries)
             {
                surgery.IsReadOnly = this._isReadOnly;
             }
@@ -904,7 +905,7 @@ namespace SolveVex.ViewModels.Bralador.EprdCases
       /// <summary>
       /// Operationen des Falles
       /// </summary>
-      public ObservableCollection<EprdSurgeryEditorVM> Surgeries
+      public ObservableCollection<BraladorSurgeryEditorVM> Surgeries
       {
          get
          {
@@ -923,7 +924,7 @@ namespace SolveVex.ViewModels.Bralador.EprdCases
       /// <summary>
       /// Aktuelle Operation
       /// </summary>
-      public EprdSurgeryEditorVM ActSurgery
+      public BraladorSurgeryEditorVM ActSurgery
       {
          get
          {
@@ -1011,7 +1012,7 @@ namespace SolveVex.ViewModels.Bralador.EprdCases
       /// Belegt die Operation mit der Bearbeitung.
       /// </summary>
       /// <param name="op"></param>
-      public void ActiveOpChanged(EprdSurgeryEditorVM op)
+      public void ActiveOpChanged(BraladorSurgeryEditorVM op)
       {
          ActSurgery = op;
       }
@@ -1083,7 +1084,7 @@ namespace SolveVex.ViewModels.Bralador.EprdCases
             {
                ActSurgery.Active = false;
             }
-            EprdSurgeryEditorVM so = new EprdSurgeryEditorVM()
+            BraladorSurgeryEditorVM so = new BraladorSurgeryEditorVM()
             {
                Id = Guid.NewGuid().ToString(),
                Header = String.Format("OP {0}", Surgeries.Count + 1),
@@ -1111,8 +1112,8 @@ namespace SolveVex.ViewModels.Bralador.EprdCases
          if (ActSurgery != null && Surgeries.Count > 0)
          {
 
-            ObservableCollection<EprdSurgeryEditorVM> so = Surgeries;
-            EprdSurgeryEditorVM sa = ActSurgery;
+            ObservableCollection<BraladorSurgeryEditorVM> so = Surgeries;
+            BraladorSurgeryEditorVM sa = ActSurgery;
             // wegen der Bindung einzeln löschen
             Surgeries = null;
             so.Remove(sa);
@@ -1243,7 +1244,7 @@ namespace SolveVex.ViewModels.Bralador.EprdCases
                {
                   // Each surgery without articles asks on its own. One "No" is enough to stop
                   // saving, but the remaining prompts are still shown.
-                  foreach (EprdSurgeryEditorVM s in Surgeries)
+                  foreach (BraladorSurgeryEditorVM s in Surgeries)
                   {
                      // Knieprothese mit 2ter OP "Nicht gewechselt" weggelassen.
                      if (!s.Articles.Any())
