@@ -1,6 +1,8 @@
 using System;
 using System.IO;
 using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Navigation;
 using System.Windows.Media.Imaging;
 using SolveVex.ViewModels;
 using MahApps.Metro.Controls;
@@ -37,6 +39,15 @@ namespace SolveVex
         private void OnActivate(object sender, EventArgs e)
         {
             App.ActiveWindow = this;
+        }
+
+        /// <summary>
+        /// Pages change only through MainVM.ActivePage; dropping the journal entry keeps Backspace
+        /// and the mouse's back button from returning to an earlier page (e.g. the login page).
+        /// </summary>
+        private void Frame_Navigated(object sender, NavigationEventArgs e)
+        {
+            ((Frame)sender).NavigationService.RemoveBackEntry();
         }
     }
 }

@@ -20,6 +20,7 @@ namespace SolveVex.Helper
         public string CaptionHelp => Properties.Resources.Caption_Help;
         public string CaptionContact => Properties.Resources.Caption_Contact;
         public string CaptionLog => Properties.Resources.Caption_Log;
+        public string CaptionLastError => Properties.Resources.Caption_LastError;
         /// <summary>
         /// Case list areas. Overview, ForTransfer, Archive, LockedCases and the Locked/Reversed
         /// captions line up with the SearchGroupType members, so a new group needs its caption here

@@ -229,7 +229,7 @@ namespace SolveVex.ViewModels {
         private static MainVM _instance;
 
         /// <summary>
-        /// The first access runs the constructor. That constructor builds WPF pages and may attempt
+        /// The first access runs the constructor. That constructor builds WPF pages and may queue
         /// a login, so the first access has to happen on the UI thread.
         /// </summary>
         public static MainVM Instance {
@@ -307,23 +307,25 @@ namespace SolveVex.ViewModels {
                 loginVM.UserName = CliData.Benutzer;
             }
 
-            // An automatic login is tried only when both user and password came from the command
-            // line. A user name alone just pre-fills the login form.
-            if (!string.IsNullOrEmpty(CliData.Benutzer) && !string.IsNullOrEmpty(CliData.Pwd)) {
-                try {
-                    // On success the constructor returns before the login page is assigned, so
-                    // whatever page the successful login set stays active.
-                    if (loginVM.DoLogin(CliData.Benutzer, CliData.Pwd)) return;
-                }
-                finally {
-                    CliData.Pwd = null;
-                }
-            }
-
             loginPage.DataContext = loginVM;
 
             ActivePage = loginPage;
 
+            // An automatic login is tried only when both user and password came from the command
+            // line. A user name alone just pre-fills the login form. It is queued, so it runs after
+            // this constructor has stored MainVM.Instance and the main window is shown (the login
+            // path reads MainVM.Instance and shows dialogs owned by the main window). A successful
+            // login replaces the login page.
+            if (!string.IsNullOrEmpty(CliData.Benutzer) && !string.IsNullOrEmpty(CliData.Pwd)) {
+                Application.Current.Dispatcher.BeginInvoke(new Action(() => {
+                    try {
+                        loginVM.DoLogin(CliData.Benutzer, CliData.Pwd);
+                    }
+                    finally {
+                        CliData.Pwd = null;
+                    }
+                }), System.Windows.Threading.DispatcherPriority.Loaded);
+            }
         }
 
         /// <summary>
@@ -540,7 +542,7 @@ namespace SolveVex.ViewModels {
             KeyValuePair<string, Page>[] list = Pages.Where(x => x.Key == "EprdData").ToArray();
             Page pg;
             if (!list.Any()) {
-                EprdMainVM vm = new EprdMainVM();
+                EprdMainVM vm = new EprdMainVM() { Logo = Logo };
                 pg = new EprdMainPage(vm);
                 Pages.Add("EprdData", pg);
             } else {

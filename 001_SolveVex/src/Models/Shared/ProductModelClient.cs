@@ -74,9 +74,8 @@ namespace SolveVex.Models.Shared
 
             if (result.Status != 0)
             {
-                // This repeats the create text, so a failed update reports itself as a failed
-                // create.
-                this.LastErrorMessage = "Beim Anlegen eines internen Artikels ist ein Fehler aufgetreten.";
+                // A failed update reports its own text, not the create text.
+                this.LastErrorMessage = "Beim Update eines internen Artikels ist ein Fehler aufgetreten.";
                 LastErrorMessageDetails = result.Message + "\r\n" + result.Details;
                 return -1;
             }

@@ -213,8 +213,8 @@ namespace SolveVex.ViewModels.Shared
         {
             try
             {
-                // When validation fails with an empty Error text, execution continues to the save
-                // below after setting a message.
+                // Failed validation never saves: the object error is shown if there is one,
+                // otherwise a message (the general input-error text if none is shown yet).
                 if (!IsValid())
                 {
                     if (!string.IsNullOrEmpty(Error))
@@ -224,6 +224,7 @@ namespace SolveVex.ViewModels.Shared
                     }
                     else if (string.IsNullOrEmpty(Message))
                         Message = Properties.Resources.ErrMsg_InputHasErrors;
+                    return;
                 }
 
                 if (!EditMode)  // in edit mode the article already exists

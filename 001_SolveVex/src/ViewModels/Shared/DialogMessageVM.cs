@@ -222,8 +222,8 @@ namespace SolveVex.ViewModels.Shared
             if (source is DialogMessage dlg)
             {
                 dlg.Result = MessageBoxResult.Cancel;
-                // Cancel is the only button that sets DialogResult to false; callers that need to
-                // tell the buttons apart must read Result.
+                // Cancel and No set DialogResult to false, OK and Yes true; callers that need to
+                // tell Cancel from No must read Result.
                 dlg.DialogResult = false;
             }
         }
@@ -250,9 +250,9 @@ namespace SolveVex.ViewModels.Shared
             if (source is DialogMessage dlg)
             {
                 dlg.Result = MessageBoxResult.No;
-                // No also closes with DialogResult true, so a caller must compare Result with
-                // MessageBoxResult.No rather than rely on DialogResult.
-                dlg.DialogResult = true;
+                // No closes with DialogResult false, so callers testing ShowDialog() == true
+                // take it as a refusal; Result tells it from Cancel.
+                dlg.DialogResult = false;
             }
         }
 

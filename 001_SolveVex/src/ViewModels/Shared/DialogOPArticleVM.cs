@@ -372,9 +372,10 @@ namespace SolveVex.ViewModels.Shared
                 if (QuickScan?.Trim().Length < 3) return;
 
                 // Search product
-                var res = MainVM.Instance.SearchProduct(QuickScan, false);
+                var scanText = QuickScan;
+                var res = MainVM.Instance.SearchProduct(scanText, false);
                 // The scan field is cleared before the results are applied, so the next scan
-                // starts empty whatever happens below.
+                // starts empty; scanText keeps the text for a re-run below.
                 QuickScan = "";
                 if (res.Products != null && res.Products.Any())
                 {
@@ -407,10 +408,13 @@ namespace SolveVex.ViewModels.Shared
                             Title = Resources.Caption_NewInternalArticle,
                             DataContext = newArtVm
                         };
-                        // After the new article is saved the scan is run again, but QuickScan was
-                        // already cleared above, so that second run searches with an empty string.
+                        // After the new article is saved the same scan text is searched again,
+                        // so the new article is found and fills the fields.
                         if (dlg.ShowDialog() == true)
+                        {
+                            QuickScan = scanText;
                             CmdStartScanExecute(source);
+                        }
                     }
                 }
 

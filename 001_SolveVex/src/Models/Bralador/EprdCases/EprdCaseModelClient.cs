@@ -44,7 +44,7 @@ namespace SolveVex.Models.Bralador.EprdCases
             }
             catch (Exception ex)
             {
-                LastErrorMessage = Resources.ErrMsg_SaveNewDisclosure;
+                LastErrorMessage = Resources.ErrMsg_SaveNewCase;
                 LastErrorMessageDetails = xprocs.AppFunctions.GetExceptionText(ex);
                 return -1;
             }

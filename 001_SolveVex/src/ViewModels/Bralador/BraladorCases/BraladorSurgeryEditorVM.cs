@@ -962,7 +962,9 @@ namespace SolveVex.ViewModels.Bralador.BraladorCases
                         ArticleType = article.ArticleTypeCode,
                         Producer = article.ProducerCode,
                         Description = article.Description,
-                        Amount = article.Amount.ToString(System.Globalization.CultureInfo.InvariantCulture),
+                        // Current culture, as the dialog validates the amount and as it is read
+                        // back below (the invariant "1.5" came back as 15 in German settings).
+                        Amount = article.Amount.ToString(),
                         Lot = article.Lot,
                         SerialNumber = article.SerialNr,
                         Unit = article.UnitCode,

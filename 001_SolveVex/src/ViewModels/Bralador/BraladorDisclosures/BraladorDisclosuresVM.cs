@@ -182,6 +182,7 @@ namespace SolveVex.ViewModels.Bralador.BraladorDisclosures
 
             // init commands
             this.CmdShowDisclosures = new RelayCommand(this.CmdShowDisclosuresExecute);
+            this.CmdShowDisclosuresForTransfer = new RelayCommand(this.CmdShowDisclosuresForTransferExecute, this.CmdShowDisclosuresForTransferCanExecute);
             this.CmdShowArchiveDisclosures = new RelayCommand(this.CmdShowArchiveDisclosuresExecute, this.CmdShowArchiveDisclosuresCanExecute);
             this.CmdNewDisclosure = new RelayCommand(this.CmdNewDisclosureExecute);
             this.CmdEditDisclosure = new RelayCommand(this.CmdEditDisclosureExecute, this.CmdEditDisclosureCanExecute);
@@ -213,6 +214,35 @@ namespace SolveVex.ViewModels.Bralador.BraladorDisclosures
         {
             this.CurrentSearchHeader = "Übersicht Selbstauskünfte";
             this.SearchGroup.Search(SearchGroupType.Work);
+        }
+        #endregion
+
+        #region CmdShowDisclosuresForTransfer
+
+        /// <summary>
+        /// Gets the command <see cref="CmdShowDisclosuresForTransfer"/>.
+        /// </summary>
+        public ICommand CmdShowDisclosuresForTransfer { get; }
+
+        /// <summary>
+        /// execute method for <see cref="CmdShowDisclosuresForTransfer"/>.
+        /// </summary>
+        /// <param name="source">Object that raises the command.</param>
+        public void CmdShowDisclosuresForTransferExecute(object source)
+        {
+            this.CurrentSearchHeader = "Übersicht zur Übertragung";
+            this.SearchGroup.Search(SearchGroupType.ForTransfer);
+        }
+
+        /// <summary>
+        /// canExecute method for <see cref="CmdShowDisclosuresForTransfer"/>.
+        /// </summary>
+        /// <param name="source">Object that raises the command.</param>
+        /// <returns>true if command can be executed, otherwise false.</returns>
+        public bool CmdShowDisclosuresForTransferCanExecute(object source)
+        {
+            // Same rule as the archive and the revocations' for-transfer list.
+            return !MainVM.Instance.IsUserInRole("Aufnehmender");
         }
         #endregion
 
@@ -486,6 +516,12 @@ namespace SolveVex.ViewModels.Bralador.BraladorDisclosures
         /// <returns>true if command can be executed, otherwise false.</returns>
         public bool CmdSendToRegCanExecute(object source)
         {
+            // Only a row of the for-transfer list (released or failed before) is sent.
+            if (this.SearchGroup.SelectedRow == null || this.SearchGroup.SGType != SearchGroupType.ForTransfer)
+            {
+                return false;
+            }
+
             // Sending to the registry is offered only to the "Admin" and "Arzt" roles.
             return MainVM.Instance.IsUserInRole("Admin") || MainVM.Instance.IsUserInRole("Arzt");
         }
@@ -496,6 +532,43 @@ namespace SolveVex.ViewModels.Bralador.BraladorDisclosures
         /// <param name="source">Object that raises the command.</param>
         public void CmdSendToRegExecute(object source)
         {
+            try
+            {
+                if (this.SearchGroup.SelectedRow == null || this.SearchGroup.SGType != SearchGroupType.ForTransfer)
+                {
+                    return;
+                }
+
+                // Only the Id travels; the service sends the stored request and keeps the order
+                // number the registry returns.
+                var disModel = new EprdDisModelClient { Id = this.SearchGroup.SelectedRow.Id };
+                int rc = disModel.SendToReg();
+                if (rc < 0)
+                {
+                    // The registry's errors are in the details; they are shown as they are.
+                    Trace.WriteLine(AppFunctions.GetTraceMessage("ERROR", disModel.LastErrorMessage + "\r\n" + disModel.LastErrorMessageDetails));
+                    DialogMessage.Show(System.Windows.Application.Current.MainWindow, disModel.LastErrorMessage + "\r\n" + disModel.LastErrorMessageDetails,
+                        Resources.Caption_SendToReg, MessageBoxButton.OK, MessageBoxImage.Warning);
+                }
+                else if (disModel.Read() < 0)
+                {
+                    MainModel.Instance.HandleError("Fehler beim Lesen einer Selbstauskunft.", disModel.LastErrorMessage, disModel.LastErrorMessageDetails);
+                }
+                else
+                {
+                    // The order number is read back, so the user sees it at once.
+                    DialogMessage.Show(System.Windows.Application.Current.MainWindow,
+                        "Die Selbstauskunft wurde an das Register übermittelt.\r\n" + Resources.Caption_RequestNr + ": " + disModel.RequestNr,
+                        Resources.Caption_SendToReg, MessageBoxButton.OK, MessageBoxImage.Information);
+                }
+
+                // The list shows the state the service stored after the send.
+                this.SearchGroup.Search();
+            }
+            catch (Exception ex)
+            {
+                MainModel.Instance.HandleError("Fehler beim Melden einer Selbstauskunft.", ex);
+            }
         }
         #endregion
 
@@ -543,6 +616,7 @@ namespace SolveVex.ViewModels.Bralador.BraladorDisclosures
         /// </summary>
         private void OnSelectedCaseChanged()
         {
+            (this.CmdShowDisclosuresForTransfer as RelayCommand)?.RaiseCanExecuteChanged();
             (this.CmdShowArchiveDisclosures as RelayCommand)?.RaiseCanExecuteChanged();
             (this.CmdEditDisclosure as RelayCommand)?.RaiseCanExecuteChanged();
             (this.CmdDeleteDisclosure as RelayCommand)?.RaiseCanExecuteChanged();

@@ -366,7 +366,7 @@ namespace SolveVex.ViewModels.Bralador.BraladorRevocations
                         EprdRevocModelClient model = new EprdRevocModelClient { Id = this.SearchGroup.SelectedRow.Id };
                         if (model.Delete() < 0)
                         {
-                            MainModel.Instance.HandleError(Resources.ErrMsg_DeleteDisclosure, model.LastErrorMessage, model.LastErrorMessageDetails);
+                            MainModel.Instance.HandleError(Resources.ErrMsg_DeleteRevocation, model.LastErrorMessage, model.LastErrorMessageDetails);
                             return;
                         }
                         this.SearchGroup.Search();
@@ -383,11 +383,47 @@ namespace SolveVex.ViewModels.Bralador.BraladorRevocations
         public ICommand CmdSendToReg { get; }
         public bool CmdSendToRegCanExecute(object source)
         {
-            // Only the "Admin" and "Arzt" roles may report to the registry.
+            // Only the "Admin" and "Arzt" roles may report to the registry, and only a row of the
+            // for-transfer list (released or failed before) is sent.
+            if (this.SearchGroup.SelectedRow == null || this.SearchGroup.SGType != SearchGroupType.ForTransfer)
+            {
+                return false;
+            }
             return MainVM.Instance.IsUserInRole("Admin") || MainVM.Instance.IsUserInRole("Arzt");
         }
         public void CmdSendToRegExecute(object source)
         {
+            try
+            {
+                if (this.SearchGroup.SelectedRow == null || this.SearchGroup.SGType != SearchGroupType.ForTransfer)
+                {
+                    return;
+                }
+
+                // Only the Id travels; the service sends the stored revocation.
+                EprdRevocModelClient model = new EprdRevocModelClient { Id = this.SearchGroup.SelectedRow.Id };
+                int rc = model.SendToReg();
+                if (rc < 0)
+                {
+                    // SendToReg gives -1 for a registry warning (Status 1) as for an error; the
+                    // registry's text is in the details either way, so it is shown as it is.
+                    System.Diagnostics.Trace.WriteLine(AppFunctions.GetTraceMessage("WARN", model.LastErrorMessage + "\r\n" + model.LastErrorMessageDetails));
+                    DialogMessage.Show(Application.Current.MainWindow, model.LastErrorMessage + "\r\n" + model.LastErrorMessageDetails,
+                        Resources.Caption_SendToReg, MessageBoxButton.OK, MessageBoxImage.Warning);
+                }
+                else
+                {
+                    DialogMessage.Show(Application.Current.MainWindow, "Der Widerruf wurde an das Register übermittelt.",
+                        Resources.Caption_SendToReg, MessageBoxButton.OK, MessageBoxImage.Information);
+                }
+
+                // The list shows the state the service stored after the send.
+                this.SearchGroup.Search();
+            }
+            catch (Exception ex)
+            {
+                MainModel.Instance.HandleError("Fehler beim Melden eines Widerrufs.", ex);
+            }
         }
 
         // Doppelklick auf Ergebnis-Zeile

@@ -1359,9 +1359,10 @@ namespace SolveVex.ViewModels.Bralador.EprdCases
                   catch (Exception ex)
                   {
                      Trace.WriteLine(AppFunctions.GetTraceMessage("ERROR", AppFunctions.GetExceptionText(ex)));
-                     string msg = Resources.ErrMsg_ErrorOccures;
+                     // The outer msg holds the completeness question; the error text gets its own name.
+                     string errMsg = Resources.ErrMsg_ErrorOccures;
                      DialogMessage dia = new DialogMessage(Application.Current.MainWindow,
-                                          msg, Resources.Caption_Attention, MessageBoxButton.OK, MessageBoxImage.Error);
+                                          errMsg, Resources.Caption_Attention, MessageBoxButton.OK, MessageBoxImage.Error);
                      dia.ShowDialog();
                      return;
                   }
