@@ -704,7 +704,8 @@ namespace EprdEditServiceHandler
                 Producer = model.Hersteller,
                 ProductTypeCode = model.ArtikelTyp_Code,
                 ProductType = model.ArtikelTyp,
-                ProductName = model.Bezeichnung
+                ProductName = model.Bezeichnung,
+                ProductNumber = model.Idents.FirstOrDefault(x => x.IsPrim == 1)?.Ident
               };
               foreach (var identModel in model.Idents) {
                 var prodIdent = new ProductIdentModel {
@@ -742,7 +743,7 @@ namespace EprdEditServiceHandler
               List<SchluesselModel> keyModel = db.GetSchluessel("Hersteller");
               if (keyModel.Count == 1) {
                 if (keyModel.First().SchluesselWerte.Any(x => x.Code == product.ProducerCode)) {
-                  return;
+                  continue;
                 }
 
                 db.AddSchluesselWert(keyModel.First().Id, product.ProducerCode, product.Producer);
@@ -809,7 +810,15 @@ namespace EprdEditServiceHandler
                                          if (string.IsNullOrEmpty(resParam.RefNumber)) {
                                            resParam.RefNumber = param.SearchText;
                                          }
-                                         return FindInternalProducts(resParam.RefNumber, out resParam);
+                                         // RefNumber, Lot und SerialNumber der Scan-Auswertung bleiben erhalten
+                                         var extRes = resParam;
+                                         if (!FindInternalProducts(extRes.RefNumber, out resParam)) {
+                                           return false;
+                                         }
+                                         resParam.RefNumber = extRes.RefNumber;
+                                         resParam.Lot = extRes.Lot;
+                                         resParam.SerialNumber = extRes.SerialNumber;
+                                         return true;
                                        }
                                        return true;
                                      });
