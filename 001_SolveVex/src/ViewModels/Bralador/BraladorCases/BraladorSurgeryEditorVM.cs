@@ -7,7 +7,6 @@ using System.Windows.Input;
 using System.Collections.ObjectModel;
 using System.Windows.Controls;
 
-using SolveVex.ViewModels.Shared;
 using EPRDCommon.WPF.Helper;
 using SolveVex.Models;
 using SolveVex.Models.Bralador;
