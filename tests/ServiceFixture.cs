@@ -23,7 +23,7 @@ namespace EprdEdit.Tests
     public static string Setting(string key) => ConfigurationManager.AppSettings[key];
 
     public HttpListener PrimaryArticles, FailoverArticles, Registry;
-    private readonly WebServiceHost host;
+    public WebServiceHost Host;
     private string adminId;
 
     public ServiceFixture() {
@@ -34,8 +34,8 @@ namespace EprdEdit.Tests
       PrimaryArticles = ArticleService.ArticleServer.Start(Setting("PrimaryArticleService"));
       FailoverArticles = ArticleService.ArticleServer.Start(Setting("FailoverArticleService"));
       Registry = global::Registry.RegistryServer.Start(Setting("RegistryService"));
-      host = EprdEditServiceHost.Program.CreateHost(Setting("EprdEditServiceEndpoint"));
-      host.Open();
+      Host = EprdEditServiceHost.Program.CreateHost(Setting("EprdEditServiceEndpoint"));
+      Host.Open();
     }
 
     /// <summary>Kanal wie der Client ihn baut (EprdEditServiceHelper)</summary>
@@ -70,7 +70,7 @@ namespace EprdEdit.Tests
       new {UserName = "admin", Password = "admin123"}).Value<string>("UserId"));
 
     public void Dispose() {
-      host.Close();
+      Host.Close();
       foreach (var l in new[] {PrimaryArticles, FailoverArticles, Registry}) {
         l.Close();
       }
