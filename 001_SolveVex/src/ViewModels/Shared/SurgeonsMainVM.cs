@@ -1,15 +1,10 @@
 using EPRDCommon.WPF;
-using SolveVex.Helper;
 using SolveVex.Models;
 using SolveVex.Models.Shared;
 using SolveVex.Properties;
 using SolveVex.Views.Shared;
-using EprdEditServiceContracts;
 using EprdEditServiceContracts.CommandModels;
-using Newtonsoft.Json;
 using System;
-using System.Collections.ObjectModel;
-using System.Diagnostics;
 using System.Windows;
 using System.Windows.Input;
 using xprocs;
@@ -20,29 +15,14 @@ namespace SolveVex.ViewModels.Shared
     /// Surgeon administration (Admin or Arzt): paged list of SEARCH_SURGEONS with one name filter
     /// (last or first name), and new, edit and delete through SurgeonEditor.
     /// </summary>
-    public class SurgeonsMainVM : SearchGroupBaseVM
+    public class SurgeonsMainVM : PagedSearchVM<SearchSurgeonRowModel, SearchSurgeonRowModel>
     {
-        private SearchSurgeonRowModel _selectedRow;
-        public SearchSurgeonRowModel SelectedRow
+        /// <summary>
+        /// One name filter only; the unused second and third filter pairs stay null in the search
+        /// request.
+        /// </summary>
+        public SurgeonsMainVM() : base(null, "optName", null, null)
         {
-            get { return _selectedRow; }
-            set
-            {
-                if (_selectedRow == value) return;
-                _selectedRow = value;
-                RaisePropertyChanged(nameof(SelectedRow));
-                (CmdEditSurgeon as RelayCommand)?.RaiseCanExecuteChanged();
-                (CmdDeleteSurgeon as RelayCommand)?.RaiseCanExecuteChanged();
-            }
-        }
-
-        public SurgeonsMainVM() : base("optName")
-        {
-            CmdStartSearch = new RelayCommand(CmdStartSearchExecute);
-            CmdSearchFirst = new RelayCommand(CmdSearchFirstExecute);
-            CmdSearchPrior = new RelayCommand(CmdSearchPriorExecute);
-            CmdSearchNext = new RelayCommand(CmdSearchNextExecute);
-            CmdSearchLast = new RelayCommand(CmdSearchLastExecute);
             CmdNewSurgeon = new RelayCommand(CmdNewSurgeonExecute);
             CmdEditSurgeon = new RelayCommand(CmdEditSurgeonExecute, CmdSelectedRowCanExecute);
             CmdDeleteSurgeon = new RelayCommand(CmdDeleteSurgeonExecute, CmdSelectedRowCanExecute);
@@ -59,98 +39,17 @@ namespace SolveVex.ViewModels.Shared
             return "";
         }
 
-        #region search commands
-        public ICommand CmdStartSearch { get; }
-        public void CmdStartSearchExecute(object param)
+        protected override void SelectedRowChanged()
         {
-            SelectPage = 1;
-            StartSearch();
+            (CmdEditSurgeon as RelayCommand)?.RaiseCanExecuteChanged();
+            (CmdDeleteSurgeon as RelayCommand)?.RaiseCanExecuteChanged();
         }
 
-        private void StartSearch()
-        {
-            if (IsValid()) Search();
-        }
+        protected override string SearchCommand => "SEARCH_SURGEONS";
 
-        public ICommand CmdSearchFirst { get; }
-        public void CmdSearchFirstExecute(object param)
+        protected override SearchSurgeonRowModel CreateEntry(SearchSurgeonRowModel row, int rowNumber)
         {
-            if (SelectPage != 1)
-            {
-                SelectPage = 1;
-                StartSearch();
-            }
-        }
-        public ICommand CmdSearchPrior { get; }
-        public void CmdSearchPriorExecute(object param)
-        {
-            if (SelectPage > 1)
-            {
-                SelectPage--;
-                StartSearch();
-            }
-        }
-        public ICommand CmdSearchNext { get; }
-        public void CmdSearchNextExecute(object param)
-        {
-            if (SelectPage < MaxPage)
-            {
-                SelectPage++;
-                StartSearch();
-            }
-        }
-        public ICommand CmdSearchLast { get; }
-        public void CmdSearchLastExecute(object param)
-        {
-            if (SelectPage != MaxPage)
-            {
-                SelectPage = MaxPage;
-                StartSearch();
-            }
-        }
-        #endregion
-
-        public override bool Search()
-        {
-            try
-            {
-                SearchModel search = new SearchModel
-                {
-                    SearchField1 = SearchField1,
-                    SearchValue1 = SearchValue1,
-                    MaxRowsPerPage = MaxRowsPerPage,
-                    SelectPage = SelectPage
-                };
-                JsonResult jrslt = EprdEditServiceHelper.ExecuteCommand(new JsonCommand("SEARCH_SURGEONS", 1)
-                {
-                    Param = JsonConvert.SerializeObject(search)
-                });
-                if (jrslt.Status != 0)
-                {
-                    string msg = "Bei der Suche ist ein Fehler aufgetreten.\r\n";
-                    Trace.WriteLine(AppFunctions.GetTraceMessage("ERROR", msg + jrslt.Message + "\r\n" + jrslt.Details));
-                    new DialogMessage(Application.Current.MainWindow, jrslt.Message, "Fehler", MessageBoxButton.OK, MessageBoxImage.Error).ShowDialog();
-                    return false;
-                }
-
-                var surgeons = new ObservableCollection<object>();
-                if (!string.IsNullOrEmpty(jrslt.Param))
-                {
-                    SearchResultModel<SearchSurgeonRowModel> result = JsonConvert.DeserializeObject<SearchResultModel<SearchSurgeonRowModel>>(jrslt.Param);
-                    FilteredRowsCount = result.FilteredRowsCount;
-                    MaxPage = FilteredRowsCount / MaxRowsPerPage;
-                    if ((FilteredRowsCount % MaxRowsPerPage) > 0) MaxPage++;
-                    foreach (SearchSurgeonRowModel row in result.Rows)
-                        surgeons.Add(row);
-                }
-                SearchResult = surgeons;
-                return true;
-            }
-            catch (Exception ex)
-            {
-                MainModel.Instance.HandleError("Bei der Suche ist ein Fehler aufgetreten.", ex);
-            }
-            return false;
+            return row;
         }
 
         // ----------------------------------------------------

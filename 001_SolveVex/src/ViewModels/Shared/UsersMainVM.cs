@@ -1,15 +1,10 @@
 using EPRDCommon.WPF;
-using SolveVex.Helper;
 using SolveVex.Models;
 using SolveVex.Models.Shared;
 using SolveVex.Properties;
 using SolveVex.Views.Shared;
-using EprdEditServiceContracts;
 using EprdEditServiceContracts.CommandModels;
-using Newtonsoft.Json;
 using System;
-using System.Collections.ObjectModel;
-using System.Diagnostics;
 using System.Windows;
 using System.Windows.Input;
 using xprocs;
@@ -20,29 +15,14 @@ namespace SolveVex.ViewModels.Shared
     /// User administration (Admin only): paged list of SEARCH_USERS with one name filter (display
     /// or user name), and new, edit and delete through UserEditor.
     /// </summary>
-    public class UsersMainVM : SearchGroupBaseVM
+    public class UsersMainVM : PagedSearchVM<SearchUserRowModel, SearchUserRowModel>
     {
-        private SearchUserRowModel _selectedRow;
-        public SearchUserRowModel SelectedRow
+        /// <summary>
+        /// One name filter only; the unused second and third filter pairs stay null in the search
+        /// request.
+        /// </summary>
+        public UsersMainVM() : base(null, "optName", null, null)
         {
-            get { return _selectedRow; }
-            set
-            {
-                if (_selectedRow == value) return;
-                _selectedRow = value;
-                RaisePropertyChanged(nameof(SelectedRow));
-                (CmdEditUser as RelayCommand)?.RaiseCanExecuteChanged();
-                (CmdDeleteUser as RelayCommand)?.RaiseCanExecuteChanged();
-            }
-        }
-
-        public UsersMainVM() : base("optName")
-        {
-            CmdStartSearch = new RelayCommand(CmdStartSearchExecute);
-            CmdSearchFirst = new RelayCommand(CmdSearchFirstExecute);
-            CmdSearchPrior = new RelayCommand(CmdSearchPriorExecute);
-            CmdSearchNext = new RelayCommand(CmdSearchNextExecute);
-            CmdSearchLast = new RelayCommand(CmdSearchLastExecute);
             CmdNewUser = new RelayCommand(CmdNewUserExecute);
             CmdEditUser = new RelayCommand(CmdEditUserExecute, CmdSelectedRowCanExecute);
             CmdDeleteUser = new RelayCommand(CmdDeleteUserExecute, CmdSelectedRowCanExecute);
@@ -59,98 +39,17 @@ namespace SolveVex.ViewModels.Shared
             return "";
         }
 
-        #region search commands
-        public ICommand CmdStartSearch { get; }
-        public void CmdStartSearchExecute(object param)
+        protected override void SelectedRowChanged()
         {
-            SelectPage = 1;
-            StartSearch();
+            (CmdEditUser as RelayCommand)?.RaiseCanExecuteChanged();
+            (CmdDeleteUser as RelayCommand)?.RaiseCanExecuteChanged();
         }
 
-        private void StartSearch()
-        {
-            if (IsValid()) Search();
-        }
+        protected override string SearchCommand => "SEARCH_USERS";
 
-        public ICommand CmdSearchFirst { get; }
-        public void CmdSearchFirstExecute(object param)
+        protected override SearchUserRowModel CreateEntry(SearchUserRowModel row, int rowNumber)
         {
-            if (SelectPage != 1)
-            {
-                SelectPage = 1;
-                StartSearch();
-            }
-        }
-        public ICommand CmdSearchPrior { get; }
-        public void CmdSearchPriorExecute(object param)
-        {
-            if (SelectPage > 1)
-            {
-                SelectPage--;
-                StartSearch();
-            }
-        }
-        public ICommand CmdSearchNext { get; }
-        public void CmdSearchNextExecute(object param)
-        {
-            if (SelectPage < MaxPage)
-            {
-                SelectPage++;
-                StartSearch();
-            }
-        }
-        public ICommand CmdSearchLast { get; }
-        public void CmdSearchLastExecute(object param)
-        {
-            if (SelectPage != MaxPage)
-            {
-                SelectPage = MaxPage;
-                StartSearch();
-            }
-        }
-        #endregion
-
-        public override bool Search()
-        {
-            try
-            {
-                SearchModel search = new SearchModel
-                {
-                    SearchField1 = SearchField1,
-                    SearchValue1 = SearchValue1,
-                    MaxRowsPerPage = MaxRowsPerPage,
-                    SelectPage = SelectPage
-                };
-                JsonResult jrslt = EprdEditServiceHelper.ExecuteCommand(new JsonCommand("SEARCH_USERS", 1)
-                {
-                    Param = JsonConvert.SerializeObject(search)
-                });
-                if (jrslt.Status != 0)
-                {
-                    string msg = "Bei der Suche ist ein Fehler aufgetreten.\r\n";
-                    Trace.WriteLine(AppFunctions.GetTraceMessage("ERROR", msg + jrslt.Message + "\r\n" + jrslt.Details));
-                    new DialogMessage(Application.Current.MainWindow, jrslt.Message, "Fehler", MessageBoxButton.OK, MessageBoxImage.Error).ShowDialog();
-                    return false;
-                }
-
-                var users = new ObservableCollection<object>();
-                if (!string.IsNullOrEmpty(jrslt.Param))
-                {
-                    SearchResultModel<SearchUserRowModel> result = JsonConvert.DeserializeObject<SearchResultModel<SearchUserRowModel>>(jrslt.Param);
-                    FilteredRowsCount = result.FilteredRowsCount;
-                    MaxPage = FilteredRowsCount / MaxRowsPerPage;
-                    if ((FilteredRowsCount % MaxRowsPerPage) > 0) MaxPage++;
-                    foreach (SearchUserRowModel row in result.Rows)
-                        users.Add(row);
-                }
-                SearchResult = users;
-                return true;
-            }
-            catch (Exception ex)
-            {
-                MainModel.Instance.HandleError("Bei der Suche ist ein Fehler aufgetreten.", ex);
-            }
-            return false;
+            return row;
         }
 
         // ----------------------------------------------------
