@@ -1432,10 +1432,10 @@ namespace SolveVex.ViewModels.Bralador.EprdCases
          model.InsuranceNr = viewModel.InsuranceNr;
          model.Birthday = DateTime.ParseExact(viewModel.Birthday, "dd.MM.yyyy", CultureInfo.InvariantCulture);
          model.SexCode = viewModel.Sex;
-         // A null height or weight maps to null. An empty or non-numeric string throws, so the
-         // field must hold digits or be null.
-         model.Height = viewModel.Height == null ? default(int?) : Convert.ToInt32(viewModel.Height);
-         model.Weight = viewModel.Weight == null ? default(int?) : Convert.ToInt32(viewModel.Weight);
+         // A null or empty height or weight (optional, see OnValidateProperty; a cleared box gives
+         // "") maps to null. A non-numeric string throws, so the field must hold digits.
+         model.Height = string.IsNullOrEmpty(viewModel.Height) ? default(int?) : Convert.ToInt32(viewModel.Height);
+         model.Weight = string.IsNullOrEmpty(viewModel.Weight) ? default(int?) : Convert.ToInt32(viewModel.Weight);
          model.AssentReg = viewModel.AssentReg;
          model.AssentWarn = viewModel.AssentWarn;
          model.AssentSave = viewModel.AssentSave;

@@ -525,11 +525,17 @@ namespace SolveVex.ViewModels.Eprd.EprdCases
         public ICommand CmdSendToReg { get; }
         public bool CmdSendToRegCanExecute(object source)
         {
-            // Only the "Admin" and "Arzt" roles may report to the registry.
-            return MainVM.Instance.IsUserInRole("Admin") || MainVM.Instance.IsUserInRole("Arzt");
+            // Only the "Admin" and "Arzt" roles may report to the registry, and not while a
+            // transfer runs (CmdsEnabled false): a second run would send the same cases again.
+            return MainVM.Instance.CmdsEnabled && (MainVM.Instance.IsUserInRole("Admin") || MainVM.Instance.IsUserInRole("Arzt"));
         }
         public async void CmdSendToRegExecute(object source)
         {
+            // A click queued before the button was disabled still arrives here.
+            if (!this.CmdSendToRegCanExecute(source))
+            {
+                return;
+            }
             StringBuilder report = new StringBuilder();
             try
             {
@@ -554,7 +560,8 @@ namespace SolveVex.ViewModels.Eprd.EprdCases
                     {
                         if (model.SendToReg() < 0)
                         {
-                            error = model.LastErrorMessage;
+                            // The registry's reasons travel in the details (as the revocation send shows them).
+                            error = model.LastErrorMessage + "\r\n" + model.LastErrorMessageDetails;
                         }
                         model.Read();
                     });
