@@ -5,7 +5,6 @@ using System.Threading;
 using EprdEditServiceContracts.CommandModels;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using xprocs;
 using Xunit;
 
 namespace EprdEdit.Tests
@@ -128,16 +127,6 @@ namespace EprdEdit.Tests
       finally {
         F.PrimaryArticles = ArticleService.ArticleServer.Start(ServiceFixture.Setting("PrimaryArticleService"));
       }
-    }
-
-    [Fact]
-    public void UserUpdate_EmptyPasswordKeepsStoredHash() { // der Client sendet immer einen Hash: nur hier erreichbar
-      var u = new TypistModel {Id = Guid.NewGuid().ToString(), Name = "Test", User = U("u"), Password = CipherFunctions.CreateSaltedMD5Hash("geheim1"),
-                               RoleCodes = {{"3", "Erfasser"}}};
-      F.Ok("INSERT_USER", u);
-      u.Password = null;
-      F.Ok("UPDATE_USER", u);
-      Assert.Equal(0, F.Send("LOGIN", new LoginModel {UserName = u.User, Password = "geheim1"}).Status);
     }
 
     [Fact]

@@ -57,10 +57,6 @@ namespace EprdEditDBRepository
       return ErfasserMitRollen("Benutzer = @wert", benutzer);
     }
 
-    public ErfasserModel GetErfasserFuerId(string id) {
-      return ErfasserMitRollen("Id = @wert", id);
-    }
-
     /// <summary>
     /// Legt den Benutzer an; Passwort wird gespeichert wie übergeben (Hash), Rollen-Schlüssel sind Rollen-Codes.
     /// </summary>

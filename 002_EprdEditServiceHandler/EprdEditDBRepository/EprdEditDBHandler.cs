@@ -87,10 +87,11 @@ namespace EprdEditDBRepository
     }
 
     /// <summary>
-    /// Führt ein SQL-Skript (mehrere Anweisungen) in der laufenden Transaktion aus.
+    /// Führt ein SQL-Skript (mehrere Anweisungen) in der laufenden Transaktion ganz oder gar nicht aus
+    /// (der Service schließt auch nach einem Fehler mit CloseDB(true)).
     /// </summary>
     public void ExecuteScript(string script) {
-      Ausfuehren(script);
+      Atomar(() => Ausfuehren(script));
     }
 
     private void SchliessenOhneCommit() {

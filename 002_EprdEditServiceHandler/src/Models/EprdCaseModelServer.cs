@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using EprdEditDBRepository;
 using EprdEditDBRepository.Models;
 using EprdEditServiceContracts.CommandModels;
 using EprdEditServiceHandler.Handler;
@@ -18,34 +19,12 @@ namespace EprdEditServiceHandler.Models
     public string LastErrorMessageDetails { get; set; }
 
     public int Read() {
-      try {
-        var fall = ModelServerHelper.Run(db => db.GetFall(Id));
-        Surgeries.Clear();
-        if (fall == null) {
-          return 0;
-        }
-        FromDb(fall);
-        return 1;
-      }
-      catch (Exception ex) {
-        return Fail("Fehler beim Lesen des Falls.", ex);
-      }
+      return Lies(db => db.GetFall(Id), "Fehler beim Lesen des Falls.");
     }
 
     /// <summary>Fall zur KIS-Fallnummer; keiner -> leeres Objekt, Rückgabe 0</summary>
     public int ReadForKisCaseNr(string kisCaseNr) {
-      try {
-        var fall = ModelServerHelper.Run(db => db.GetFallFuerKhIntKennz(kisCaseNr));
-        Surgeries.Clear();
-        if (fall == null) {
-          return 0;
-        }
-        FromDb(fall);
-        return 1;
-      }
-      catch (Exception ex) {
-        return Fail("Fehler beim Lesen des Falls zur KIS-Fallnummer.", ex);
-      }
+      return Lies(db => db.GetFallFuerKhIntKennz(kisCaseNr), "Fehler beim Lesen des Falls zur KIS-Fallnummer.");
     }
 
     public int Create() {
@@ -173,6 +152,21 @@ namespace EprdEditServiceHandler.Models
       }
       catch (Exception ex) {
         System.Diagnostics.Trace.WriteLine(AppFunctions.GetTraceMessage("ERROR", AppFunctions.GetExceptionText(ex)));
+      }
+    }
+
+    private int Lies(Func<EprdEditDBHandler, FallModel> lesen, string fehler) {
+      try {
+        var fall = ModelServerHelper.Run(lesen);
+        Surgeries.Clear();
+        if (fall == null) {
+          return 0;
+        }
+        FromDb(fall);
+        return 1;
+      }
+      catch (Exception ex) {
+        return Fail(fehler, ex);
       }
     }
 

@@ -8,8 +8,7 @@ namespace EprdEditServiceHandler.Models
 {
   /// <summary>
   /// Benutzer (Erfasser). Read sucht nach dem Benutzernamen (User); Password ist der gespeicherte Hash,
-  /// Create/Update speichern ihn wie empfangen (der Client hasht ein neues Passwort). Ein leeres Password
-  /// beim Update behält den gespeicherten Hash.
+  /// Create/Update speichern ihn wie empfangen (der Client hasht ein neues Passwort).
   /// </summary>
   public class TypistModelServer : TypistModel
   {
@@ -45,7 +44,7 @@ namespace EprdEditServiceHandler.Models
         if (string.IsNullOrEmpty(Id)) {
           Id = Guid.NewGuid().ToString();
         }
-        return ModelServerHelper.Run(db => db.InsertErfasser(ToDb(Password)));
+        return ModelServerHelper.Run(db => db.InsertErfasser(ToDb()));
       }
       catch (Exception ex) {
         return Fail("Fehler beim Anlegen des Benutzers.", ex);
@@ -54,17 +53,7 @@ namespace EprdEditServiceHandler.Models
 
     public int Update() {
       try {
-        return ModelServerHelper.Run(db => {
-          var hash = Password;
-          if (string.IsNullOrEmpty(hash)) {
-            var stored = db.GetErfasserFuerId(Id);
-            if (stored == null) {
-              return 0;
-            }
-            hash = stored.Passwort;
-          }
-          return db.UpdateErfasser(ToDb(hash));
-        });
+        return ModelServerHelper.Run(db => db.UpdateErfasser(ToDb()));
       }
       catch (Exception ex) {
         return Fail("Fehler beim Ändern des Benutzers.", ex);
@@ -94,8 +83,8 @@ namespace EprdEditServiceHandler.Models
       }
     }
 
-    private ErfasserModel ToDb(string hash) {
-      var e = new ErfasserModel {Id = Id, Name = Name, Benutzer = User, Gesperrt = Locked, Passwort = hash};
+    private ErfasserModel ToDb() {
+      var e = new ErfasserModel {Id = Id, Name = Name, Benutzer = User, Gesperrt = Locked, Passwort = Password};
       foreach (var role in RoleCodes ?? new Dictionary<string, string>()) {
         e.Rollen.Add(role.Key, role.Value);
       }
