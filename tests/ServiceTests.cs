@@ -68,6 +68,18 @@ namespace EprdEdit.Tests
     private EprdCaseModel GetCase(string id) => F.Call<EprdCaseModel>("GET_EPRD_CASE", id);
 
     [Fact]
+    public void Diagnostics_SayHelloInfoAndTestCommand() {
+      Assert.Equal("Hello", F.Channel().SayHello());
+      var info = F.Channel().Info();
+      Assert.Equal("4.0.1", info.DbVersion);
+      Assert.False(string.IsNullOrEmpty(info.ServiceVersion));
+      var test = new ParamTestModel {IntValue = 7, DictionaryValue = new Dictionary<string, string> {{"a", "b"}}};
+      var res = F.Send("TESTCOMMAND", test);
+      Assert.Equal(1, res.Status);
+      Assert.Equal(7, JsonConvert.DeserializeObject<ParamTestModel>(res.Param).IntValue);
+    }
+
+    [Fact]
     public void Login_GoodAndBadPassword() {
       var ok = F.Call<LoginResultModel>("LOGIN", new LoginModel {UserName = "admin", Password = "admin123"});
       Assert.Equal("Administrator", ok.DisplayName);
