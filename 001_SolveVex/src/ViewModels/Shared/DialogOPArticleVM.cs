@@ -340,13 +340,8 @@ namespace SolveVex.ViewModels.Shared
         /// </summary>
         public void CmdOKExecute(object source)
         {
-            // Validate; the lot/serial rule has no field of its own, so its text is shown here
-            if (!IsValid())
-            {
-                if (!string.IsNullOrEmpty(Error))
-                    DialogMessage.Show(source as Window, Error, Resources.Caption_Attention, MessageBoxButton.OK, MessageBoxImage.Warning);
-                return;
-            }
+            // Validate
+            if (!IsValid()) return;
 
             // Return dialog result "true"
             var w = (Window)source;
