@@ -199,9 +199,6 @@ namespace EprdEditDBRepository
     /// Die Statusliste kommt als fester Text aus dem Service, z.B. "(1,2,4)"; andere Formen werden abgelehnt.
     /// </summary>
     private static string StatusBedingung(string alias, string statusFilter) {
-      if (string.IsNullOrWhiteSpace(statusFilter)) {
-        return null;
-      }
       if (!Regex.IsMatch(statusFilter, @"^\(\s*\d+(\s*,\s*\d+)*\s*\)$")) {
         throw new ArgumentException("Ungültiger Statusfilter: " + statusFilter);
       }
@@ -210,7 +207,6 @@ namespace EprdEditDBRepository
 
     private SuchErgebnisModel<T> Suchen<T>(string auswahl, string von, string grundBedingung, Dictionary<string, SuchFeld> felder,
                                            SuchModel such, string sortierung, Func<IDataRecord, T> leser) {
-      such = such ?? new SuchModel();
       var parameter = new List<(string Name, object Wert)>();
       var bedingungen = new List<string>();
       if (grundBedingung != null) {
@@ -233,13 +229,9 @@ namespace EprdEditDBRepository
         AnzahlGefilterteZeilen = Convert.ToInt32(Wert("SELECT COUNT(*) FROM " + von + where, parameter.ToArray()))
       };
 
-      var seite = "";
-      if (such.ZeilenProSeite > 0) {
-        seite = " LIMIT @zeilen OFFSET @versatz";
-        parameter.Add(("@zeilen", such.ZeilenProSeite));
-        parameter.Add(("@versatz", (Math.Max(1, such.AnzeigeSeite) - 1) * such.ZeilenProSeite));
-      }
-      ergebnis.Zeilen = Lesen("SELECT " + auswahl + " FROM " + von + where + " ORDER BY " + sortierung + seite, leser, parameter.ToArray());
+      parameter.Add(("@zeilen", such.ZeilenProSeite));
+      parameter.Add(("@versatz", (Math.Max(1, such.AnzeigeSeite) - 1) * such.ZeilenProSeite));
+      ergebnis.Zeilen = Lesen("SELECT " + auswahl + " FROM " + von + where + " ORDER BY " + sortierung + " LIMIT @zeilen OFFSET @versatz", leser, parameter.ToArray());
       return ergebnis;
     }
 

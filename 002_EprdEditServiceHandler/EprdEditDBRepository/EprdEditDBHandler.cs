@@ -17,11 +17,9 @@ namespace EprdEditDBRepository
   public partial class EprdEditDBHandler
   {
     private const string DatumFormat = "yyyy-MM-dd HH:mm:ss";
-    private static readonly string[] LeseFormate = {DatumFormat, "yyyy-MM-dd"};
 
     private readonly string _dbDatei;
     private SqliteConnection _con;
-    private bool _inTransaktion;
 
     public EprdEditDBHandler() {
       var datei = ConfigurationManager.AppSettings["DBFile"];
@@ -37,14 +35,6 @@ namespace EprdEditDBRepository
     /// Öffnet die Datenbank und beginnt eine Transaktion. Eine neue Datei erhält die Struktur 4.0 mit Stammdaten.
     /// </summary>
     public void OpenDB() {
-      if (_con != null) {
-        throw new InvalidOperationException("Die Datenbank ist bereits geöffnet.");
-      }
-      var verzeichnis = Path.GetDirectoryName(_dbDatei);
-      if (!string.IsNullOrEmpty(verzeichnis)) {
-        Directory.CreateDirectory(verzeichnis);
-      }
-
       _con = new SqliteConnection("Data Source=" + _dbDatei + ";Version=3;");
       try {
         _con.Open();
@@ -53,7 +43,6 @@ namespace EprdEditDBRepository
         Ausfuehren("PRAGMA foreign_keys = ON;");
         // IMMEDIATE: die Schreibsperre gleich holen, sonst können sich zwei lesende Transaktionen beim Schreiben blockieren
         Ausfuehren("BEGIN IMMEDIATE;");
-        _inTransaktion = true;
 
         if (Convert.ToInt32(Wert("SELECT COUNT(*) FROM sqlite_master WHERE type = 'table' AND name = 'DBVersion'")) == 0) {
           ErstelleDB();
@@ -73,9 +62,7 @@ namespace EprdEditDBRepository
         return;
       }
       try {
-        if (_inTransaktion) {
-          Ausfuehren(commit ? "COMMIT;" : "ROLLBACK;");
-        }
+        Ausfuehren(commit ? "COMMIT;" : "ROLLBACK;");
       }
       finally {
         SchliessenOhneCommit();
@@ -95,12 +82,9 @@ namespace EprdEditDBRepository
     }
 
     private void SchliessenOhneCommit() {
-      _inTransaktion = false;
-      if (_con != null) {
-        _con.Close();
-        _con.Dispose();
-        _con = null;
-      }
+      _con.Close();
+      _con.Dispose();
+      _con = null;
     }
 
     /// <summary>
@@ -155,17 +139,12 @@ namespace EprdEditDBRepository
           return d.ToString(DatumFormat, CultureInfo.InvariantCulture);
         case decimal m:
           return (double)m;
-        case bool b:
-          return b ? 1 : 0;
         default:
           return wert;
       }
     }
 
     private SqliteCommand Befehl(string sql, (string Name, object Wert)[] parameter) {
-      if (_con == null) {
-        throw new InvalidOperationException("Die Datenbank ist nicht geöffnet.");
-      }
       var cmd = _con.CreateCommand();
       cmd.CommandText = sql;
       foreach (var p in parameter) {
@@ -239,7 +218,7 @@ namespace EprdEditDBRepository
       if (string.IsNullOrEmpty(wert)) {
         return null;
       }
-      return DateTime.ParseExact(wert, LeseFormate, CultureInfo.InvariantCulture, DateTimeStyles.None);
+      return DateTime.ParseExact(wert, DatumFormat, CultureInfo.InvariantCulture);
     }
 
     private static DateTime Datum(IDataRecord r, string spalte) {

@@ -6,14 +6,11 @@ namespace EprdEditServiceContracts.CommandModels {
 
   // Fallstatus (1 Neu ... 8 gesperrt)
   public enum EpsState {
-    New = 1,
-    Changed = 2,
     Released = 3,
     Error = 4,
     Ok = 5,
     TransferError = 6,
-    Removed = 7,
-    Locked = 8
+    Removed = 7
   }
 
   public enum SearchFilterType {

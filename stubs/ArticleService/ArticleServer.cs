@@ -7,7 +7,6 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Text;
-using System.Text.RegularExpressions;
 using System.Threading;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -94,12 +93,12 @@ namespace ArticleService {
       };
     }
 
-    /// <summary>GS1: "01"+14-digit GTIN, then "10"lot / "21"serial ended by GS, "|" or the end; "(01)..(10)..(21).." too. Else the text is the reference number.</summary>
+    /// <summary>GS1: "01"+14-digit GTIN, then "10"lot / "21"serial ended by GS, "|" or the end. Else the text is the reference number.</summary>
     private static void Parse(string text, out string refNr, out string lot, out string serial) {
       refNr = (text ?? "").Trim();
       lot = null;
       serial = null;
-      var s = refNr.StartsWith("(01)") ? Regex.Replace(refNr, @"\((\d\d)\)", m => (m.Index == 0 ? "" : "|") + m.Groups[1].Value) : refNr;
+      var s = refNr;
       if (s.Length < 16 || !s.StartsWith("01") || !s.Substring(2, 14).All(char.IsDigit)) {
         return;
       }
@@ -137,17 +136,10 @@ namespace ArticleService {
       return null;
     }
 
-    /// <summary>Rows ArticleNr;GTIN;ProductName;ProducerCode;Producer;ProductTypeCode from catalogue.csv beside the program, else the embedded copy.</summary>
+    /// <summary>Rows ArticleNr;GTIN;ProductName;ProducerCode;Producer;ProductTypeCode from catalogue.csv beside the program.</summary>
     private static List<string[]> LoadCatalogue() {
       var file = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "catalogue.csv");
-      string text;
-      if (File.Exists(file)) {
-        text = File.ReadAllText(file, Encoding.UTF8);
-      } else {
-        using (var reader = new StreamReader(typeof(ArticleServer).Assembly.GetManifestResourceStream("catalogue.csv"), Encoding.UTF8)) {
-          text = reader.ReadToEnd();
-        }
-      }
+      var text = File.ReadAllText(file, Encoding.UTF8);
       return text.Split('\n').Select(l => l.Trim()).Where(l => l.Length > 0 && !l.StartsWith("#"))
                  .Select(l => l.Split(';')).Where(r => r.Length >= 6).ToList();
     }

@@ -1,5 +1,5 @@
 // Stand-in for the outside article (product) service: console start.
-// Usage: ArticleService.exe [prefix ...]; without arguments the prefixes come from App.config.
+// Usage: ArticleService.exe; the prefixes come from App.config.
 using System;
 using System.Configuration;
 using System.Linq;
@@ -7,10 +7,9 @@ using System.Threading;
 
 namespace ArticleService {
   internal static class Program {
-    private static int Main(string[] args) {
-      var prefixes = args.Length > 0 ? args
-        : new[] {"PrimaryArticleService", "FailoverArticleService"}
-          .Select(k => ConfigurationManager.AppSettings[k]).Where(p => !string.IsNullOrEmpty(p)).ToArray();
+    private static int Main() {
+      var prefixes = new[] {"PrimaryArticleService", "FailoverArticleService"}
+        .Select(k => ConfigurationManager.AppSettings[k]).ToArray();
       var stop = new ManualResetEvent(false);
       Console.CancelKeyPress += (s, e) => { e.Cancel = true; stop.Set(); };
       var listener = ArticleServer.Start(prefixes);

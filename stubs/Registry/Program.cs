@@ -1,13 +1,13 @@
 // Stand-in for the outside arthroplasty registry: console start.
-// Usage: Registry.exe [prefix ...]; without arguments the prefix comes from App.config.
+// Usage: Registry.exe; the prefix comes from App.config.
 using System;
 using System.Configuration;
 using System.Threading;
 
 namespace Registry {
   internal static class Program {
-    private static int Main(string[] args) {
-      var prefixes = args.Length > 0 ? args : new[] {ConfigurationManager.AppSettings["RegistryService"]};
+    private static int Main() {
+      var prefixes = new[] {ConfigurationManager.AppSettings["RegistryService"]};
       var stop = new ManualResetEvent(false);
       Console.CancelKeyPress += (s, e) => { e.Cancel = true; stop.Set(); };
       var listener = RegistryServer.Start(prefixes);

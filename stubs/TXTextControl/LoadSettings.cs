@@ -3,7 +3,6 @@ namespace TXTextControl
 {
     public enum ApplicationFieldFormat
     {
-        None,
         TXTextControl
     }
 

@@ -35,7 +35,7 @@ namespace EprdEditServiceHandler.Handler
 
     /// <summary>Texte einer Fehler- oder Warnungsliste, je Zeile einer ("OP n: ..." bei Warnungen je OP)</summary>
     public static string Texts(JObject answer, string name) {
-      var list = answer[name] as JArray ?? new JArray();
+      var list = (JArray)answer[name];
       return string.Join("\r\n", list.Select(x => x is JObject o ? "OP " + o.Value<string>("Key") + ": " + o.Value<string>("Value") : (string)x));
     }
   }

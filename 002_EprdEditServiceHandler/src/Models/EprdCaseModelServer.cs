@@ -60,7 +60,7 @@ namespace EprdEditServiceHandler.Models
       try {
         var answer = RegistryClient.Post("plausi", this);
         res.ResultState = answer.Value<int>("ResultState");
-        foreach (var w in answer["Warnings"] as JArray ?? new JArray()) {
+        foreach (var w in (JArray)answer["Warnings"]) {
           res.Warnings.Add(new KeyValuePair<string, string>(w.Value<string>("Key"), w.Value<string>("Value")));
         }
         if (res.ResultState < 0) {
@@ -232,7 +232,7 @@ namespace EprdEditServiceHandler.Models
         Valide = Valid, Active_Flag = ActiveFlag, Uebertragen = Transfered, KoerperGroesse = Height, KoerperGewicht = Weight
       };
       foreach (var s in Surgeries) {
-        var sId = s.Id ?? Guid.NewGuid().ToString();
+        var sId = s.Id;
         var op = new OperationModel {
           Id = sId, FkEprdFall = Id, OPNummer = s.Number, OPDatum = s.SurgeryDate, Gelenk_Code = s.JointCode,
           Seite_Code = s.SideCode, ArtEingriff_Code = s.SurgeryTypeCode, VorOP_Code = s.PreOpCode,
@@ -242,7 +242,7 @@ namespace EprdEditServiceHandler.Models
         };
         foreach (var a in s.Articles) {
           op.OPArtikel.Add(new OPArtikelModel {
-            Id = a.Id ?? Guid.NewGuid().ToString(), FkEprdOperation = sId, LfdNr = a.PositionNr, ArtikelNr = a.ArticleNr,
+            Id = a.Id, FkEprdOperation = sId, LfdNr = a.PositionNr, ArtikelNr = a.ArticleNr,
             ArtikelTyp_Code = a.ArticleTypeCode, Hersteller_Code = a.ProducerCode, Bezeichnung = a.Description,
             Charge = a.Lot, Menge = a.Amount, Einheit_Code = a.UnitCode, SerienNr = a.SerialNr
           });

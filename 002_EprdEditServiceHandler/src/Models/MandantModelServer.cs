@@ -33,9 +33,6 @@ namespace EprdEditServiceHandler.Models
 
     public int Create() {
       try {
-        if (string.IsNullOrEmpty(Id)) {
-          Id = Guid.NewGuid().ToString();
-        }
         return ModelServerHelper.Run(db => db.InsertMandant(ToDb()));
       }
       catch (Exception ex) {

@@ -32,9 +32,6 @@ namespace EprdEditServiceHandler.Models
 
     public int Create() {
       try {
-        if (string.IsNullOrEmpty(Id)) {
-          Id = Guid.NewGuid().ToString();
-        }
         return ModelServerHelper.Run(db => db.InsertOperateur(ToDb()));
       }
       catch (Exception ex) {

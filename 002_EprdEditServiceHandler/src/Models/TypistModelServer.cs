@@ -41,9 +41,6 @@ namespace EprdEditServiceHandler.Models
 
     public int Create() {
       try {
-        if (string.IsNullOrEmpty(Id)) {
-          Id = Guid.NewGuid().ToString();
-        }
         return ModelServerHelper.Run(db => db.InsertErfasser(ToDb()));
       }
       catch (Exception ex) {
@@ -85,7 +82,7 @@ namespace EprdEditServiceHandler.Models
 
     private ErfasserModel ToDb() {
       var e = new ErfasserModel {Id = Id, Name = Name, Benutzer = User, Gesperrt = Locked, Passwort = Password};
-      foreach (var role in RoleCodes ?? new Dictionary<string, string>()) {
+      foreach (var role in RoleCodes) {
         e.Rollen.Add(role.Key, role.Value);
       }
       return e;

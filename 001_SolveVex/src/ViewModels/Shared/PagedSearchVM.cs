@@ -81,23 +81,8 @@ namespace SolveVex.ViewModels.Shared
                     case SearchFilterType.String:
                         if (!StrFunctions.IsValidWildcardString(fieldValue, '*')) return errMsg;
                         break;
-                    case SearchFilterType.Boolean:
-                        if (!(new[] { "0", "1", "t", "f", "w", "true", "false" }.Contains(fieldValue.ToLower()))) return errMsg;
-                        break;
-                    case SearchFilterType.Int:
-                        if (!StrFunctions.IsNumericInt(fieldValue)) return errMsg;
-                        break;
-                    case SearchFilterType.PosInt:
-                        if (!StrFunctions.IsNumericInt(fieldValue, 0, int.MaxValue)) return errMsg;
-                        break;
-                    case SearchFilterType.Double:
-                        if (!StrFunctions.IsDoubleString(fieldValue, true, ',', 8, 3)) return errMsg;
-                        break;
                     case SearchFilterType.Date:
                         if (!StrFunctions.IsValidDateFilterString(fieldValue, "dd.MM.yyyy")) return errMsg;
-                        break;
-                    case SearchFilterType.DateTime:
-                        if (!StrFunctions.IsValidDateFilterString(fieldValue, "dd.MM.yyyy") && !StrFunctions.IsValidDateTimeFilterString(fieldValue, "dd.MM.yyyy HH:mm:ss")) return errMsg;
                         break;
                 }
             }

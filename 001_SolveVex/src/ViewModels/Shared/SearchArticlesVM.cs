@@ -12,7 +12,7 @@ namespace SolveVex.ViewModels.Shared
     {
         public event Action OnSelectedRowChanged;
 
-        public SearchArticlesVM(string searchField1 = "", string searchField2 = "", string searchField3 = "") : base(new ArticleSearchFilterFields(), searchField1, searchField2, searchField3)
+        public SearchArticlesVM(string searchField1, string searchField2, string searchField3) : base(new ArticleSearchFilterFields(), searchField1, searchField2, searchField3)
         {
         }
 

@@ -11,7 +11,7 @@ namespace SolveVex.ViewModels.Bralador.BraladorDisclosures
         /// <summary>
         /// The three names choose the initial filter fields and are handed to the base class.
         /// </summary>
-        public BraladorSearchDisclosuresVM(string searchField1 = "", string searchField2 = "", string searchField3 = "")
+        public BraladorSearchDisclosuresVM(string searchField1, string searchField2, string searchField3)
             : base(new BraladorDisclosureSearchFilterFields(), "SEARCH_DISCLOSURES_WORK", "SEARCH_DISCLOSURES_FOR_TRANSFER", "SEARCH_DISCLOSURES_ARCHIVE",
                   searchField1, searchField2, searchField3)
         {

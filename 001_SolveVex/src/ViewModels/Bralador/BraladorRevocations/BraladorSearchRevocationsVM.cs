@@ -11,7 +11,7 @@ namespace SolveVex.ViewModels.Bralador.BraladorRevocations
         /// <summary>
         /// The three names choose the initial filter fields and are handed to the base class.
         /// </summary>
-        public BraladorSearchRevocationsVM(string searchField1 = "", string searchField2 = "", string searchField3 = "")
+        public BraladorSearchRevocationsVM(string searchField1, string searchField2, string searchField3)
             : base(new BraladorRevocationSearchFilterFields(), "SEARCH_REVOCATIONS_WORK", "SEARCH_REVOCATIONS_FOR_TRANSFER", "SEARCH_REVOCATIONS_ARCHIVE",
                   searchField1, searchField2, searchField3)
         {
