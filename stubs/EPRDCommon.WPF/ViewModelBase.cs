@@ -56,17 +56,28 @@ namespace EPRDCommon.WPF
             }
         }
 
+        /// <summary>
+        /// Result of OnValidateObject once all property rules pass, else "".
+        /// </summary>
         public string Error
         {
-            get { return OnValidateObject(); }
+            get { return PropertiesValid() ? OnValidateObject() : ""; }
         }
 
         /// <summary>
-        /// True when no public property has an error (attributes or OnValidateProperty) and then
-        /// OnValidateObject is empty. The object rule runs only after all property rules pass,
-        /// because object rules may rely on valid property values.
+        /// True when all property rules pass and then OnValidateObject is empty.
         /// </summary>
         public bool IsValid()
+        {
+            return PropertiesValid() && string.IsNullOrEmpty(OnValidateObject());
+        }
+
+        /// <summary>
+        /// True when no public property has an error (attributes or OnValidateProperty). The
+        /// object rule runs only after this, because object rules may rely on valid property
+        /// values.
+        /// </summary>
+        private bool PropertiesValid()
         {
             foreach (var prop in GetType().GetProperties(BindingFlags.Public | BindingFlags.Instance))
             {
@@ -75,7 +86,7 @@ namespace EPRDCommon.WPF
                 if (!string.IsNullOrEmpty(this[prop.Name]))
                     return false;
             }
-            return string.IsNullOrEmpty(OnValidateObject());
+            return true;
         }
     }
 }

@@ -295,6 +295,7 @@ namespace SolveVex.ViewModels {
                 MainModel mdl = MainModel.Instance;
                 mdl.LastError = "Fehler bei der Übergabe von Aufrufparametern!";
                 mdl.LastErrorDetails = CliModel.Instance.LastError;
+                mdl.LastErrorDT = DateTime.Now;
                 StateInfo = mdl.LastError;
                 CliModel.Instance.IsHandled = true;
             }
@@ -542,7 +543,7 @@ namespace SolveVex.ViewModels {
             KeyValuePair<string, Page>[] list = Pages.Where(x => x.Key == "EprdData").ToArray();
             Page pg;
             if (!list.Any()) {
-                EprdMainVM vm = new EprdMainVM() { Logo = Logo };
+                EprdMainVM vm = new EprdMainVM();
                 pg = new EprdMainPage(vm);
                 Pages.Add("EprdData", pg);
             } else {
