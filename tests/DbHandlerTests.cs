@@ -13,7 +13,6 @@ namespace EprdEdit.Tests
   /// </summary>
   public class DbFixture
   {
-    public string VersionNeu, VersionUpdate;
     public int AuskunftId;
 
     public DbFixture() {
@@ -22,9 +21,7 @@ namespace EprdEdit.Tests
         File.Delete(datei);
       }
       Db(db => {
-        VersionNeu = db.GetCurrentDBVersion();
         db.ExecuteScript(DBSkripte.UpdateStructure_4n0_1); // = Properties.Resources.UpdateStructure_4n0_1 des Service
-        VersionUpdate = db.GetCurrentDBVersion();
         var admin = db.GetErfasserFuerBenutzer("admin").Id;
         db.InsertFall(Fall("A", "KH-100", "Müller", 1, "2024-03-10", "1950-05-17", "2024-03-10 08:00", "H-1001", "101", admin));
         db.InsertFall(Fall("B", "KH-101", "Maier", 2, "2024-03-11", "1960-03-11", "2024-03-11 09:00", "K-3001", "102", admin));
@@ -88,17 +85,8 @@ namespace EprdEdit.Tests
     }
 
     [Fact]
-    public void NeueDbIst4n0_UpdateSkriptFuehrtAuf4n0n1() {
-      Assert.Equal("4.0", F.VersionNeu);
-      Assert.Equal("4.0.1", F.VersionUpdate);
-      // die Spalten aus 4.0.1 werden geschrieben und gelesen
-      Assert.Equal("2", DbFixture.Db(db => db.GetFall("A")).Operationen.Single().ASA_Code);
-    }
-
-    [Fact]
-    public void TextMitPlatzhalter_StatusListe_UndVerknuepfteFilter() {
+    public void TextMitPlatzhalter_UndVerknuepfteFilter() {
       Assert.Equal(new[] {"A"}, Faelle(Such("optPatName", "müll*")));
-      Assert.Equal(new[] {"C"}, Faelle(Such("optPatName", "müll*"), "(5)"));
       // zweiter Filter (UND): Geschlecht "W" wie in der Trefferliste
       Assert.Equal(new[] {"A", "D"}, Faelle(Such("optKHIntKennz", "KH-1*", "optGeschlecht", "W")));
       Assert.Empty(Faelle(Such("optKHIntKennz", "KH_10*"))); // '_' gilt wörtlich

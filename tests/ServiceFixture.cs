@@ -7,6 +7,7 @@ using System.ServiceModel.Description;
 using System.ServiceModel.Web;
 using EprdEditServiceContracts;
 using Newtonsoft.Json;
+using SolveVex.Helper;
 using Xunit;
 
 // Service- und DB-Tests teilen sich die Test-DB-Datei (DBFile): Sammlungen nacheinander ausführen
@@ -38,20 +39,16 @@ namespace EprdEdit.Tests
       Host.Open();
     }
 
-    /// <summary>Kanal wie der Client ihn baut (EprdEditServiceHelper)</summary>
+    /// <summary>Kanal für das, was der Client nicht als Kommando schickt (SayHello, Info, rohes JSON)</summary>
     public IEprdEditService Channel() {
       var factory = new ChannelFactory<IEprdEditService>(new WebHttpBinding(), Setting("EprdEditServiceEndpoint"));
       factory.Endpoint.Behaviors.Add(new WebHttpBehavior());
       return factory.CreateChannel();
     }
 
-    /// <summary>Kommando wie der Client: JsonCommand, verschlüsselt, über WCF, Ergebnis entschlüsselt</summary>
+    /// <summary>Kommando über den Helper des Clients (EprdEditServiceHelper.ExecuteCommand)</summary>
     public JsonResult Send(string commandName, object param) {
-      var cmd = new JsonCommand(commandName, 1) {Param = JsonConvert.SerializeObject(param)};
-      var key = CommandHelper.EncryptCommand(cmd);
-      var result = JsonConvert.DeserializeObject<JsonResult>(Channel().ExecuteCommand(JsonConvert.SerializeObject(cmd)));
-      CommandHelper.DecryptResult(result, key);
-      return result;
+      return EprdEditServiceHelper.ExecuteCommand(new JsonCommand(commandName, 1) {Param = JsonConvert.SerializeObject(param)});
     }
 
     /// <summary>Send mit erwartetem Status 0, Param als T</summary>

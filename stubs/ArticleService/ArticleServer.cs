@@ -1,6 +1,6 @@
 // Stand-in for the outside article (product) service that EprdEditService asks through
 // ArtServiceHandler (PrimaryArticleService / FailoverArticleService): GET {prefix}suche?text=<scan>
-// looks the scanned text up in the shipped catalogue.csv (protocol: notes/CONVENTIONS.md).
+// looks the scanned text up in the shipped catalogue.csv (protocol: ArtServiceHandler).
 using System;
 using System.Collections.Generic;
 using System.IO;

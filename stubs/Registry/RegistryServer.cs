@@ -1,6 +1,6 @@
 // Stand-in for the outside arthroplasty registry that EprdEditService's *ModelServer classes send
 // to (setting RegistryService): POST {prefix}plausi | fall | storno | widerruf | selbstauskunft with
-// a JSON record; checks what the record itself shows and answers (protocol: notes/CONVENTIONS.md).
+// a JSON record; checks what the record itself shows and answers (protocol: Handler/RegistryClient).
 // State (record ids, versions, order numbers) lives in memory only.
 using System;
 using System.Collections.Generic;

@@ -94,7 +94,7 @@ namespace xprocs
             return s != null && s.Length == 9 && s.IsNumeric();
         }
 
-        // Date filter syntax (also /work/notes/FILTERS.md): "D" (that day / that moment),
+        // Date filter syntax: "D" (that day / that moment),
         // "<D", "<=D", ">D", ">=D", or the inclusive range "D1-D2" with D1 <= D2; D in the given
         // format (the format must not contain '-'); spaces around the operator and '-' allowed.
         public static bool IsValidDateFilterString(string s, string format)

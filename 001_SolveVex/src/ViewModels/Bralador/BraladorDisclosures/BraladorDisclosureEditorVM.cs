@@ -103,8 +103,6 @@ namespace SolveVex.ViewModels.Bralador.BraladorDisclosures
                 return false;
             }
 
-            // Create set the Id the service assigned.
-            this.Id = model.Id;
             return true;
         }
 
@@ -119,20 +117,6 @@ namespace SolveVex.ViewModels.Bralador.BraladorDisclosures
                 return Resources.ErrMsg_NoDisclosureWithoutAssent;
             }
             return "";
-        }
-
-        public override string OnValidateProperty(string propertyName)
-        {
-            // The handout has five address lines; more would be cut off.
-            if (propertyName == "NamePat")
-            {
-                if (!string.IsNullOrEmpty(this.NamePat) && this.NamePat.Replace("\r\n", "\n").Split('\n').Length > 5)
-                {
-                    return "Es sind höchstens 5 Zeilen möglich.";
-                }
-                return null;
-            }
-            return base.OnValidateProperty(propertyName);
         }
 
         #endregion

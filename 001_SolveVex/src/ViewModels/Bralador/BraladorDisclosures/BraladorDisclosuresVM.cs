@@ -516,8 +516,8 @@ namespace SolveVex.ViewModels.Bralador.BraladorDisclosures
         /// <returns>true if command can be executed, otherwise false.</returns>
         public bool CmdSendToRegCanExecute(object source)
         {
-            // Only a row of the for-transfer list (released or failed before) is sent.
-            if (this.SearchGroup.SelectedRow == null || this.SearchGroup.SGType != SearchGroupType.ForTransfer)
+            // Only a selected row is sent.
+            if (this.SearchGroup.SelectedRow == null)
             {
                 return false;
             }
@@ -534,7 +534,7 @@ namespace SolveVex.ViewModels.Bralador.BraladorDisclosures
         {
             try
             {
-                if (this.SearchGroup.SelectedRow == null || this.SearchGroup.SGType != SearchGroupType.ForTransfer)
+                if (this.SearchGroup.SelectedRow == null)
                 {
                     return;
                 }

@@ -383,9 +383,9 @@ namespace SolveVex.ViewModels.Bralador.BraladorRevocations
         public ICommand CmdSendToReg { get; }
         public bool CmdSendToRegCanExecute(object source)
         {
-            // Only the "Admin" and "Arzt" roles may report to the registry, and only a row of the
-            // for-transfer list (released or failed before) is sent.
-            if (this.SearchGroup.SelectedRow == null || this.SearchGroup.SGType != SearchGroupType.ForTransfer)
+            // Only the "Admin" and "Arzt" roles may report to the registry, and only a selected row
+            // is sent.
+            if (this.SearchGroup.SelectedRow == null)
             {
                 return false;
             }
@@ -395,7 +395,7 @@ namespace SolveVex.ViewModels.Bralador.BraladorRevocations
         {
             try
             {
-                if (this.SearchGroup.SelectedRow == null || this.SearchGroup.SGType != SearchGroupType.ForTransfer)
+                if (this.SearchGroup.SelectedRow == null)
                 {
                     return;
                 }
