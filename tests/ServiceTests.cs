@@ -124,8 +124,8 @@ namespace EprdEdit.Tests
                    new[] {intern.RefNumber, intern.Lot, intern.SerialNumber, intern.Products.Single().ProductNumber, intern.Products[0].ProductName});
       Assert.Empty(Find("0104012345000099", true).Products);
 
-      // unbekannter Hersteller 199 kommt (asynchron) in die Schlüsseltabelle
-      Assert.Equal("199", Find("H-9001").Products.Single().ProducerCode);
+      // unbekannter Hersteller 199 kommt (asynchron) in die Schlüsseltabelle, auch hinter einem bekannten
+      Assert.Equal(new[] {"101", "199"}, Find("H-9001").Products.Select(x => x.ProducerCode));
       var added = false;
       for (var i = 0; i < 50 && !added; i++, Thread.Sleep(100)) {
         added = F.Call<KeyListModel>("GET_KEYS", "Hersteller")["Hersteller"].ContainsKey("199");
