@@ -10,9 +10,9 @@ namespace SolveVex.Helper
     {
         /// <summary>
         /// A new channel factory and channel are built on every call, and the endpoint is read from
-        /// the app settings each time. Neither is closed here.
+        /// the app settings each time. The caller closes the factory, and the channel with it.
         /// </summary>
-        private static IEprdEditService GetChannel()
+        private static IEprdEditService GetChannel(out ChannelFactory<IEprdEditService> myChannelFactory)
         {
             var reader = new AppSettingsReader();
             // The endpoint comes from the EprdEditServiceEndpoint app setting. If that key is
@@ -20,7 +20,7 @@ namespace SolveVex.Helper
             var endpoint = (string)reader.GetValue("EprdEditServiceEndpoint", typeof(string));
 
             var binding = new WebHttpBinding();
-            var myChannelFactory = new ChannelFactory<IEprdEditService>(binding, endpoint);
+            myChannelFactory = new ChannelFactory<IEprdEditService>(binding, endpoint);
             myChannelFactory.Endpoint.Behaviors.Add(new WebHttpBehavior());
             var channel = myChannelFactory.CreateChannel();
             return channel;
@@ -28,14 +28,25 @@ namespace SolveVex.Helper
 
         public static JsonResult ExecuteCommand(JsonCommand cmd)
         {
-            var channel = GetChannel();
-            // Encryption must run before the command is serialized, so the encrypted form is what
-            // gets sent. The value it returns is needed to decrypt this call's result.
-            var tmpPw = CommandHelper.EncryptCommand(cmd);
-            var result = JsonConvert.DeserializeObject<JsonResult>(channel.ExecuteCommand(JsonConvert.SerializeObject(cmd)));
-            // The result is decrypted in place, using the value returned for this command.
-            CommandHelper.DecryptResult(result, tmpPw);
-            return result;
+            var channel = GetChannel(out var channelFactory);
+            try
+            {
+                // Encryption must run before the command is serialized, so the encrypted form is what
+                // gets sent. The value it returns is needed to decrypt this call's result.
+                var tmpPw = CommandHelper.EncryptCommand(cmd);
+                var result = JsonConvert.DeserializeObject<JsonResult>(channel.ExecuteCommand(JsonConvert.SerializeObject(cmd)));
+                // The result is decrypted in place, using the value returned for this command.
+                CommandHelper.DecryptResult(result, tmpPw);
+                // Closing the factory closes the channel it made.
+                channelFactory.Close();
+                return result;
+            }
+            catch
+            {
+                // After a failure the factory and its channel can only be aborted.
+                channelFactory.Abort();
+                throw;
+            }
         }
     }
 }

@@ -174,14 +174,13 @@ namespace SolveVex.ViewModels.Shared
                     return;
 
                 // check duplicates
-                if (Idents.Where(x => x.ToLower() == Input.ToLower()).ToArray().Any())
+                if (Idents.Where(x => x.ToLower() == Input.Trim().ToLower()).ToArray().Any())
                     return;
 
-                // Length is checked on the trimmed text but the untrimmed Input is stored; longer
-                // input is silently left in the box.
+                // The trimmed text is checked and stored; longer input is silently left in the box.
                 if (Input?.Trim().Length <= 20) // database accepts at most 20 chars
                 {
-                    Idents.Add(Input);
+                    Idents.Add(Input.Trim());
                     // Clearing the box after a successful add signals that the entry was accepted.
                     Input = "";
                 }

@@ -101,9 +101,9 @@ namespace SolveVex.ViewModels.Shared
         public ICommand CmdDblClickSearchResRow { get; set; }
         public void CmdDblClickSearchResRowExecute(object source)
         {
-            // A double-click runs edit directly, without the role check in
-            // CmdEditArticleCanExecute.
-            CmdEditArticleExecute(source);
+            // A double-click edits under the same role check as CmdEditArticleCanExecute.
+            if (CmdEditArticleCanExecute(source))
+                CmdEditArticleExecute(source);
         }
         public bool CmdDblClickSearchResRowCanExecute(object source)
         {

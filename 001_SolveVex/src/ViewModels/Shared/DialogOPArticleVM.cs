@@ -369,7 +369,7 @@ namespace SolveVex.ViewModels.Shared
             try
             {
                 // If QuickScan string is too short: Ignore
-                if (QuickScan?.Trim().Length < 3) return;
+                if ((QuickScan?.Trim().Length ?? 0) < 3) return;
 
                 // Search product
                 var scanText = QuickScan;
