@@ -269,7 +269,9 @@ namespace SolveVex.ViewModels {
 
             StreamResourceInfo sr = System.Windows.Application.GetResourceStream(new Uri("pack://application:,,,/Resources/EPRD_Logo.svg", UriKind.RelativeOrAbsolute));
             if (sr != null) {
-                Logo = SvgReader.Load(sr.Stream);
+                using (sr.Stream) {
+                    Logo = SvgReader.Load(sr.Stream);
+                }
             }
 
             #region create commands
@@ -794,6 +796,10 @@ namespace SolveVex.ViewModels {
             Application.Current.Dispatcher.Invoke(() => {
                 if (Application.Current.MainWindow != null) Application.Current.MainWindow.Cursor = Cursors.Arrow;
             });
+            // An exception of the action is reported, not lost with the task.
+            if (priorTask.IsFaulted) {
+                Model.HandleError("Fehler bei der Ausführung der Aktion.", priorTask.Exception);
+            }
         }
 
         private void OnStateInfo(string stateInfo) {

@@ -13,8 +13,7 @@ namespace SolveVex.ViewModels
     public abstract class SearchGroupBaseVM : EPRDCommon.WPF.ViewModelBase
     {
         /// <summary>
-        /// Page size defaults to 50 rows; SearchHeader shows this number, but only MaxPage's setter
-        /// refreshes the header, so changing MaxRowsPerPage alone leaves it stale.
+        /// Page size defaults to 50 rows; SearchHeader shows this number.
         /// </summary>
         private int _maxRowsPerPage = 50;
         private int _filteredRowsCount;
@@ -32,6 +31,7 @@ namespace SolveVex.ViewModels
             {
                 _maxRowsPerPage = value;
                 RaisePropertyChanged(nameof(MaxRowsPerPage));
+                RaisePropertyChanged(nameof(SearchHeader));
             }
         }
 
@@ -52,8 +52,7 @@ namespace SolveVex.ViewModels
             {
                 _maxPage = value;
                 RaisePropertyChanged(nameof(MaxPage));
-                // SearchHeader is computed from MaxRowsPerPage, and this is the only place it is
-                // re-announced to the view.
+                // SearchHeader is computed from MaxRowsPerPage; it is re-announced here as well.
                 RaisePropertyChanged(nameof(SearchHeader));
             }
         }

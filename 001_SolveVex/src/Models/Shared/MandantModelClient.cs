@@ -93,8 +93,7 @@ namespace SolveVex.Models.Shared
             }
             catch (Exception ex)
             {
-                // This uses the surgeon update text, so a failed tenant update shows that message.
-                LastErrorMessage = Resources.ErrMsg_UpdateSurgeon;
+                LastErrorMessage = "Fehler beim Aktualisieren des Mandanten.";
                 LastErrorMessageDetails = AppFunctions.GetExceptionText(ex);
                 return -1;
             }

@@ -32,7 +32,8 @@ namespace SolveVex.ViewModels.Shared
                     var logoUri = new Uri($"pack://application:,,,/Resources/EPRD_Logo.svg", UriKind.RelativeOrAbsolute);
                     var resourceStream = Application.GetResourceStream(logoUri);
                     if (resourceStream != null)
-                        _logo = Svg2Xaml.SvgReader.Load(resourceStream.Stream);
+                        using (resourceStream.Stream)
+                            _logo = Svg2Xaml.SvgReader.Load(resourceStream.Stream);
                 }
                 return _logo;
             }

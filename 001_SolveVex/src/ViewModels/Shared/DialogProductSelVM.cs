@@ -27,9 +27,8 @@ namespace SolveVex.ViewModels.Shared
             {
                 if (ReferenceEquals(_products, value)) return;
                 _products = value;
-                // A null or empty list keeps the previous SelectedRow.
-                if (_products!=null && _products.Any())
-                    SelectedRow = _products[0];
+                // A null or empty list clears the selection.
+                SelectedRow = _products != null && _products.Any() ? _products[0] : null;
                 RaisePropertyChanged(nameof(Products));
             }
         }

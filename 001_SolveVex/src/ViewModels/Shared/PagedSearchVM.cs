@@ -148,7 +148,7 @@ namespace SolveVex.ViewModels.Shared
         public ICommand CmdSearchLast { get; }
         public void CmdSearchLastExecute(object param)
         {
-            if (SelectPage != MaxPage)
+            if (SelectPage != MaxPage && MaxPage > 0)
             {
                 SelectPage = MaxPage;
                 StartSearch();

@@ -97,12 +97,17 @@ namespace SolveVex.Views.Shared
                     ((System.Windows.Markup.IAddChild)pageContent).AddChild(fixedPage);
                     fixedDoc.Pages.Add(pageContent);
 
-                    printDialog.PrintDocument(fixedDoc.DocumentPaginator, "BRALADOR Implantatpass");
-                    // Reverse order restores the screen layout; if printing throws, these lines
-                    // are skipped and the layout stays detached.
-                    fixedPage.Children.Remove(el);
-                    printGridBorder.Visibility = Visibility.Visible;
-                    parent.Children.Add(printGrid);
+                    try
+                    {
+                        printDialog.PrintDocument(fixedDoc.DocumentPaginator, "BRALADOR Implantatpass");
+                    }
+                    finally
+                    {
+                        // Reverse order restores the screen layout, also when printing throws.
+                        fixedPage.Children.Remove(el);
+                        printGridBorder.Visibility = Visibility.Visible;
+                        parent.Children.Add(printGrid);
+                    }
                 }
             }
             catch (Exception ex)

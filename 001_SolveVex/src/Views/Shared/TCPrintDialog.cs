@@ -50,6 +50,7 @@ namespace SolveVex.Views.Shared
             var length = (int)resource.Stream.Length;
             var buffer = new byte[length];
             _ = resource.Stream.Read(buffer, 0, length);
+            resource.Stream.Dispose();
             var settings = new TXTextControl.LoadSettings
             {
                 ApplicationFieldFormat = ApplicationFieldFormat.TXTextControl,

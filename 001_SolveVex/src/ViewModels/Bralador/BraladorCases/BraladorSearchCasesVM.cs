@@ -208,7 +208,7 @@ namespace SolveVex.ViewModels.Bralador.BraladorCases
         public ICommand CmdSearchLast { get; set; }
         public void CmdSearchLastExecute(object param)
         {
-            if (this.SelectPage != this.MaxPage)
+            if (this.SelectPage != this.MaxPage && this.MaxPage > 0)
             {
                 this.SelectPage = this.MaxPage;
                 StartSearch();
@@ -336,6 +336,7 @@ namespace SolveVex.ViewModels.Bralador.BraladorCases
 
                 // in die Suchergebnis-Liste kopieren
                 SearchResult = caseOverview;
+                return true;
 
             }
             catch (Exception ex)

@@ -335,8 +335,7 @@ namespace SolveVex.ViewModels.Bralador.BraladorCases
                 if (!String.IsNullOrEmpty(_surgeryType))
                 {
                     // Type "1" opens the prior-operation list and type "4" opens the revision
-                    // reason list. Any other type leaves the visibility as it was last set, which
-                    // the Joint setter has already collapsed.
+                    // reason list. Any other type collapses both.
                     switch (_surgeryType)
                     {
                         case "1":
@@ -344,6 +343,10 @@ namespace SolveVex.ViewModels.Bralador.BraladorCases
                             break;
                         case "4":
                             InitReOPReasonSel();
+                            break;
+                        default:
+                            PreOPVisibility = Visibility.Collapsed;
+                            ReOPReasonVisibility = Visibility.Collapsed;
                             break;
                     }
                 }

@@ -42,7 +42,10 @@ namespace SolveVex.ViewModels.Bralador.BraladorDisclosures
                     StreamResourceInfo info = System.Windows.Application.GetResourceStream(new Uri("pack://application:,,,/Resources/BRALADOR_Logo.svg", UriKind.RelativeOrAbsolute));
                     if (info != null)
                     {
-                        this._logo = SvgReader.Load(info.Stream);
+                        using (info.Stream)
+                        {
+                            this._logo = SvgReader.Load(info.Stream);
+                        }
                     }
                 }
 
@@ -724,7 +727,11 @@ namespace SolveVex.ViewModels.Bralador.BraladorDisclosures
         private void ShowRtfForPrint(EprdDisModelClient model)
         {
             // load xaml template file
-            string xamlTemplate = new System.IO.StreamReader(System.Windows.Application.GetResourceStream(new Uri("Resources/templates/DisclosureHandoutTemplate.txt", UriKind.Relative)).Stream).ReadToEnd();
+            string xamlTemplate;
+            using (var reader = new System.IO.StreamReader(System.Windows.Application.GetResourceStream(new Uri("Resources/templates/DisclosureHandoutTemplate.txt", UriKind.Relative)).Stream))
+            {
+                xamlTemplate = reader.ReadToEnd();
+            }
             // Every patient-derived value is XML-escaped before it goes into the template, because
             // the result is parsed as XAML. An ampersand or angle bracket in a name or number
             // would otherwise break the parse or change the document's structure.

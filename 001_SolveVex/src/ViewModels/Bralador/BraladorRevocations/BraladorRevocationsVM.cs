@@ -97,7 +97,10 @@ namespace SolveVex.ViewModels.Bralador.BraladorRevocations
                     StreamResourceInfo resourceInfo = Application.GetResourceStream(new Uri("pack://application:,,,/Resources/BRALADOR_Logo.svg", UriKind.RelativeOrAbsolute));
                     if (resourceInfo != null)
                     {
-                        this._logo = SvgReader.Load(resourceInfo.Stream);
+                        using (resourceInfo.Stream)
+                        {
+                            this._logo = SvgReader.Load(resourceInfo.Stream);
+                        }
                     }
                 }
                 return this._logo;

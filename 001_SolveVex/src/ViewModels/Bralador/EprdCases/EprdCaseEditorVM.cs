@@ -1134,9 +1134,13 @@ namespace SolveVex.ViewModels.Bralador.EprdCases
             if (Surgeries.Count > 0)
             {
                // After a delete the first remaining surgery becomes active, whichever one was
-               // removed. With no surgery left, ActSurgery keeps the removed item.
+               // removed. With no surgery left, none is active and the editor is hidden.
                ActSurgery = Surgeries[0];
                ActSurgery.Active = true;
+            }
+            else
+            {
+               ActSurgery = null;
             }
          }
       }
@@ -1324,7 +1328,7 @@ namespace SolveVex.ViewModels.Bralador.EprdCases
                         model.Transfered = 0;
                         model.Valid = (valid ? 1 : 0);
                         // A negative result means the create failed. The dialog stays open and the
-                        // finally block still resets the progress bar.
+                        // finally block still resets the progress bar and the status text.
                         if (model.Create() < 0)
                         {
                            MainModel.Instance.HandleError(Resources.ErrMsg_ErrorOccures, model.LastErrorMessage, model.LastErrorMessageDetails);
@@ -1369,6 +1373,7 @@ namespace SolveVex.ViewModels.Bralador.EprdCases
                   finally
                   {
                      MainVM.Instance.Progress = 0;
+                     MainVM.Instance.StateInfo = "";
                   }
                   MainVM.Instance.StateInfo = "";
                   w.Close();
@@ -1395,8 +1400,7 @@ namespace SolveVex.ViewModels.Bralador.EprdCases
             LocalizationHelper loc = new LocalizationHelper();
             DialogMessage dm = new DialogMessage(Application.Current.MainWindow,
                loc.QuestionAbortEdit, loc.CaptionAttention, MessageBoxButton.YesNo, MessageBoxImage.Question);
-            if (DialogMessage.Show(Application.Current.MainWindow, loc.QuestionAbortEdit,
-               loc.CaptionAttention, MessageBoxButton.YesNo, MessageBoxImage.Question) == MessageBoxResult.Yes)
+            if (dm.ShowDialog() == true)
             {
                w.Close();
             }

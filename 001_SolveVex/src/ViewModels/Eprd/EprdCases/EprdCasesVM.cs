@@ -98,7 +98,10 @@ namespace SolveVex.ViewModels.Eprd.EprdCases
                     StreamResourceInfo resourceInfo = Application.GetResourceStream(new Uri("pack://application:,,,/Resources/EPRD_Logo.svg", UriKind.RelativeOrAbsolute));
                     if (resourceInfo != null)
                     {
-                        this._logo = SvgReader.Load(resourceInfo.Stream);
+                        using (resourceInfo.Stream)
+                        {
+                            this._logo = SvgReader.Load(resourceInfo.Stream);
+                        }
                     }
                 }
                 return this._logo;
