@@ -1375,7 +1375,6 @@ namespace SolveVex.ViewModels.Bralador.EprdCases
                      MainVM.Instance.Progress = 0;
                      MainVM.Instance.StateInfo = "";
                   }
-                  MainVM.Instance.StateInfo = "";
                   w.Close();
                }
 
