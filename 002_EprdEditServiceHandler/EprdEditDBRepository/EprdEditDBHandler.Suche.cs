@@ -163,7 +163,7 @@ namespace EprdEditDBRepository
                       VNrPat = Text(r, "VNrPat"),
                       GebDatumPat = Datum(r, "GebDatumPat"),
                       Geschlecht_Code = Text(r, "Geschlecht_Code"),
-                      AuftrangsNr = Text(r, "AuftragsNr")
+                      AuftragsNr = Text(r, "AuftragsNr")
                     });
     }
 

@@ -44,8 +44,8 @@ namespace EprdEditServiceHandler
         ConfigEntries.Add(entry, val);
 
         entry = "FailoverArticleService";
-        var val2 = (string)appRdr.GetValue(entry, typeof(string));
-        ConfigEntries.Add(entry, val2);
+        val = (string)appRdr.GetValue(entry, typeof(string));
+        ConfigEntries.Add(entry, val);
 
       } catch (Exception ex) {
         var msg = "EprdEditService: Fehler beim Lesen der Konfigurationsdaten.\r\n";
@@ -404,19 +404,19 @@ namespace EprdEditServiceHandler
           Comment = operationModel.Freitext
         };
 
-        foreach (var arikelModel in operationModel.OPArtikel) {
+        foreach (var artikelModel in operationModel.OPArtikel) {
           var surgeryArticleModel = new SurgeryArticleModel {
-            Id = arikelModel.Id,
-            FkSurgery = arikelModel.FkEprdOperation,
-            PositionNr = arikelModel.LfdNr,
-            ArticleNr = arikelModel.ArtikelNr,
-            ArticleTypeCode = arikelModel.ArtikelTyp_Code,
-            ProducerCode = arikelModel.Hersteller_Code,
-            Description = arikelModel.Bezeichnung,
-            Lot = arikelModel.Charge,
-            Amount = arikelModel.Menge,
-            UnitCode = arikelModel.Einheit_Code,
-            SerialNr = arikelModel.SerienNr
+            Id = artikelModel.Id,
+            FkSurgery = artikelModel.FkEprdOperation,
+            PositionNr = artikelModel.LfdNr,
+            ArticleNr = artikelModel.ArtikelNr,
+            ArticleTypeCode = artikelModel.ArtikelTyp_Code,
+            ProducerCode = artikelModel.Hersteller_Code,
+            Description = artikelModel.Bezeichnung,
+            Lot = artikelModel.Charge,
+            Amount = artikelModel.Menge,
+            UnitCode = artikelModel.Einheit_Code,
+            SerialNr = artikelModel.SerienNr
           };
           surgeryModel.Articles.Add(surgeryArticleModel);
         }
@@ -776,11 +776,11 @@ namespace EprdEditServiceHandler
 
         #region Umschwenken auf FailoverArticleService
 
-        var cellaip = ConfigEntries["PrimaryArticleService"];
-        var sisaip = ConfigEntries["FailoverArticleService"];
+        var primaryService = ConfigEntries["PrimaryArticleService"];
+        var failoverService = ConfigEntries["FailoverArticleService"];
 
-        ConfigEntries["PrimaryArticleService"] = sisaip;
-        ConfigEntries["FailoverArticleService"] = cellaip;
+        ConfigEntries["PrimaryArticleService"] = failoverService;
+        ConfigEntries["FailoverArticleService"] = primaryService;
 
         #endregion
 
@@ -1022,11 +1022,10 @@ namespace EprdEditServiceHandler
         WriteLog("\r\nDeserialisierte Kommando-Parameter:");
         WriteLog("Case = " + caseModel.ToInfoString() + "\r\n");
 
-        EprdCaseModelServer caseTmp = caseModel;
-        var modifiedCase = caseTmp.DoPlausiCheck();
+        var modifiedCase = caseModel.DoPlausiCheck();
         if (modifiedCase.ResultState < 0) {
           var result = new JsonResult(2, "Fehler beim Ausführen des Kommandos: " + jsonCommand.CommandName,
-                                      caseTmp.LastErrorMessage + "\r\n" + caseTmp.LastErrorMessageDetails);
+                                      caseModel.LastErrorMessage + "\r\n" + caseModel.LastErrorMessageDetails);
           return result;
         }
 
@@ -1074,15 +1073,14 @@ namespace EprdEditServiceHandler
 
         var jsonResult = new JsonResult();
 
-        var case1 = caseModel;
-        int rc = case1.ChangeState();
+        int rc = caseModel.ChangeState();
         if (rc < 0) {
           var result = new JsonResult(2, "Fehler beim Ausführen des Kommandos: " + jsonCommand.CommandName,
-                                      case1.LastErrorMessage + "\r\n" + case1.LastErrorMessageDetails);
+                                      caseModel.LastErrorMessage + "\r\n" + caseModel.LastErrorMessageDetails);
           return result;
         }
 
-        jsonResult = new JsonResult(0, "OK", null) {Param = JsonConvert.SerializeObject(case1)};
+        jsonResult = new JsonResult(0, "OK", null) {Param = JsonConvert.SerializeObject(caseModel)};
 
         return jsonResult;
       }
@@ -1162,7 +1160,6 @@ namespace EprdEditServiceHandler
 
     private JsonResult HandleGetEprdCasesForTransferCommand(JsonCommand jsonCommand) {
       try {
-        var faterTmp = JsonConvert.DeserializeObject<string>(jsonCommand.Param);
         WriteLog("\r\nDeserialisierte Kommando-Parameter:");
 
         var caseModel = new EprdCaseModelServer();
@@ -1264,7 +1261,7 @@ namespace EprdEditServiceHandler
       try {
         var prodModel = JsonConvert.DeserializeObject<ProductModelServer>(jsonCommand.Param);
         WriteLog("\r\nDeserialisierte Kommando-Parameter:");
-        WriteLog("SearchIntProductModel = " + prodModel.ToInfoString() + "\r\n");
+        WriteLog("ProductModel = " + prodModel.ToInfoString() + "\r\n");
 
         int rc = prodModel.Create();
         if (rc < 0) {
@@ -1465,11 +1462,11 @@ namespace EprdEditServiceHandler
 
     private JsonResult HandleDeleteUserCommand(JsonCommand jsonCommand) {
       try {
-        var userModeIdFilter = JsonConvert.DeserializeObject<string>(jsonCommand.Param);
+        var userIdFilter = JsonConvert.DeserializeObject<string>(jsonCommand.Param);
         WriteLog("\r\nDeserialisierte Kommando-Parameter:");
-        WriteLog("TypistId = " + userModeIdFilter + "\r\n");
+        WriteLog("TypistId = " + userIdFilter + "\r\n");
 
-        var userModel = new TypistModelServer {Id = userModeIdFilter};
+        var userModel = new TypistModelServer {Id = userIdFilter};
 
         int rc = 0;            
         if (userModel.IsInUse()) {
@@ -1722,7 +1719,7 @@ namespace EprdEditServiceHandler
 
           searchResult.FilteredRowsCount = dbResult.AnzahlGefilterteZeilen;
           foreach (var dbRow in dbResult.Zeilen) {
-            var revokRow = new SearchRevocationRowModel {
+            var revocationRow = new SearchRevocationRowModel {
               Id = dbRow.Id,
               StateKey = dbRow.Status,
               CreationTS = dbRow.ErstelltAm,
@@ -1737,7 +1734,7 @@ namespace EprdEditServiceHandler
               AssentStat = dbRow.EWKhAw
             };
 
-            searchResult.Rows.Add(revokRow);
+            searchResult.Rows.Add(revocationRow);
           }
         }
         finally {
@@ -1779,7 +1776,7 @@ namespace EprdEditServiceHandler
       try {
         var model = JsonConvert.DeserializeObject<EprdRevocModelServer>(jsonCommand.Param);
         WriteLog("\r\nDeserialisierte Kommando-Parameter:");
-        WriteLog("SurgeonModel = " + model.ToInfoString() + "\r\n");
+        WriteLog("RevocationModel = " + model.ToInfoString() + "\r\n");
 
         int rc = model.Update();
         if (rc < 0) {
@@ -1822,11 +1819,11 @@ namespace EprdEditServiceHandler
 
     private JsonResult HandleGetRevocationForIdCommand(JsonCommand jsonCommand) {
       try {
-        var alterInfoIdFilter = JsonConvert.DeserializeObject<string>(jsonCommand.Param);
+        var revocationIdFilter = JsonConvert.DeserializeObject<string>(jsonCommand.Param);
         WriteLog("\r\nDeserialisierte Kommando-Parameter:");
-        WriteLog("WiderrufId = " + alterInfoIdFilter + "\r\n");
+        WriteLog("WiderrufId = " + revocationIdFilter + "\r\n");
 
-        var model = new EprdRevocModelServer {Id = alterInfoIdFilter};
+        var model = new EprdRevocModelServer {Id = revocationIdFilter};
         int rc = model.Read();
         if (rc < 0) {
           var result = new JsonResult(2, "Fehler beim Ausführen des Kommandos: " + jsonCommand.CommandName,
@@ -1845,11 +1842,11 @@ namespace EprdEditServiceHandler
 
     private JsonResult HandleSendRevocationCommand(JsonCommand jsonCommand) {
       try {
-        var caseIdFilter = JsonConvert.DeserializeObject<string>(jsonCommand.Param);
+        var revocationIdFilter = JsonConvert.DeserializeObject<string>(jsonCommand.Param);
         WriteLog("\r\nDeserialisierte Kommando-Parameter:");
-        WriteLog("RevocationId = " + caseIdFilter + "\r\n");
+        WriteLog("RevocationId = " + revocationIdFilter + "\r\n");
 
-        var model = new EprdRevocModelServer {Id = caseIdFilter};
+        var model = new EprdRevocModelServer {Id = revocationIdFilter};
 
         int rc = model.Read();
         if (rc < 0) {
@@ -1911,7 +1908,7 @@ namespace EprdEditServiceHandler
               InsuranceNr = dbRow.VNrPat,
               BirthdayPat = dbRow.GebDatumPat,
               SexKey = dbRow.Geschlecht_Code,
-              RequestNr = dbRow.AuftrangsNr
+              RequestNr = dbRow.AuftragsNr
             };
 
             searchResult.Rows.Add(disclosureRow);
@@ -2022,11 +2019,11 @@ namespace EprdEditServiceHandler
 
     private JsonResult HandleSendDisclosureCommand(JsonCommand jsonCommand) {
       try {
-        int caseIdFilter = JsonConvert.DeserializeObject<Int32>(jsonCommand.Param);
+        int disclosureIdFilter = JsonConvert.DeserializeObject<Int32>(jsonCommand.Param);
         WriteLog("\r\nDeserialisierte Kommando-Parameter:");
-        WriteLog(String.Format("DisclosureId = {0}\r\n", caseIdFilter));
+        WriteLog(String.Format("DisclosureId = {0}\r\n", disclosureIdFilter));
 
-        var model = new EprdDisModelServer {Id = caseIdFilter};
+        var model = new EprdDisModelServer {Id = disclosureIdFilter};
         int rc = model.Read();
         if (rc < 0) {
           var result = new JsonResult(2, "Fehler beim Ausführen des Kommandos: " + jsonCommand.CommandName,

@@ -53,7 +53,7 @@ namespace EprdEditDBRepository.Models
     public string VNrPat { get; set; }
     public DateTime GebDatumPat { get; set; }
     public string Geschlecht_Code { get; set; }
-    public string AuftrangsNr { get; set; }
+    public string AuftragsNr { get; set; }
   }
 
   /// <summary>
