@@ -32,10 +32,7 @@ namespace SolveVex.Views.Shared
                 // Focusing the search button pushes the text box value to its source before the
                 // search command runs.
                 this.btnStartSearch.Focus();
-                if (sender is TextBox)
-                {
-                    (sender as TextBox)?.Focus();
-                }
+                (sender as TextBox)?.Focus();
                 // Command must be bound in XAML; a null Command throws here.
                 this.btnStartSearch.Command.Execute(null);
                 e.Handled = true;

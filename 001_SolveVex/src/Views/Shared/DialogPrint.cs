@@ -52,8 +52,7 @@ namespace SolveVex.Views.Shared
             var printable = ActivePage as SolveVex.Models.Shared.IPrintableElement;
             if (printable is not null)
             {
-                var printArea = printable.PrintableElement;
-                PrintFixedDoc(printArea);
+                PrintFixedDoc(printable.PrintableElement);
             }
         }
 

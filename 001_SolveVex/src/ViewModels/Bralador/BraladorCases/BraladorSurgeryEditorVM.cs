@@ -36,15 +36,15 @@ namespace SolveVex.ViewModels.Bralador.BraladorCases
         /// </summary>
         public bool InsertMode { get; set; } = true;
 
-        private Visibility _surgeryTypeVisiblilty = Visibility.Collapsed;
+        private Visibility _surgeryTypeVisibility = Visibility.Collapsed;
 
         private KeyCodesSelection _surgeryTypeSel = new KeyCodesSelection();
         private KeyCodesSelection _surgeonSel = new KeyCodesSelection();
         private KeyCodesSelection _preOPSel = new KeyCodesSelection();
-        private Visibility _preOPVisiblilty = Visibility.Collapsed;
+        private Visibility _preOPVisibility = Visibility.Collapsed;
 
         private KeyCodesSelection _reOPReasonSel = new KeyCodesSelection();
-        private Visibility _reOPReasonVisiblilty = Visibility.Collapsed;
+        private Visibility _reOPReasonVisibility = Visibility.Collapsed;
 
         private KeyCodesSelection _twiceTimeChangeSel = new KeyCodesSelection();
 
@@ -364,15 +364,15 @@ namespace SolveVex.ViewModels.Bralador.BraladorCases
         {
             get
             {
-                return _surgeryTypeVisiblilty;
+                return _surgeryTypeVisibility;
             }
             set
             {
-                if (value == _surgeryTypeVisiblilty)
+                if (value == _surgeryTypeVisibility)
                 {
                     return;
                 }
-                _surgeryTypeVisiblilty = value;
+                _surgeryTypeVisibility = value;
                 RaisePropertyChanged(nameof(SurgeryTypeVisibility));
             }
         }
@@ -497,15 +497,15 @@ namespace SolveVex.ViewModels.Bralador.BraladorCases
         {
             get
             {
-                return _preOPVisiblilty;
+                return _preOPVisibility;
             }
             set
             {
-                if (value == _preOPVisiblilty)
+                if (value == _preOPVisibility)
                 {
                     return;
                 }
-                _preOPVisiblilty = value;
+                _preOPVisibility = value;
                 RaisePropertyChanged(nameof(PreOPVisibility));
             }
         }
@@ -555,15 +555,15 @@ namespace SolveVex.ViewModels.Bralador.BraladorCases
         {
             get
             {
-                return _reOPReasonVisiblilty;
+                return _reOPReasonVisibility;
             }
             set
             {
-                if (value == _reOPReasonVisiblilty)
+                if (value == _reOPReasonVisibility)
                 {
                     return;
                 }
-                _reOPReasonVisiblilty = value;
+                _reOPReasonVisibility = value;
                 RaisePropertyChanged(nameof(ReOPReasonVisibility));
             }
         }
@@ -1056,8 +1056,7 @@ namespace SolveVex.ViewModels.Bralador.BraladorCases
                 else
                 {
                     string msg = "Es wurde kein Artikel gefunden.\r\nMöchten Sie einen neuen internen Artikel anlegen?";
-                    MessageBoxResult result = MessageBoxResult.No;
-                    result = DialogMessage.Show(Application.Current.MainWindow, msg, Properties.Resources.Caption_Attention, MessageBoxButton.YesNo, MessageBoxImage.Question);
+                    MessageBoxResult result = DialogMessage.Show(Application.Current.MainWindow, msg, Properties.Resources.Caption_Attention, MessageBoxButton.YesNo, MessageBoxImage.Question);
                     if (result == MessageBoxResult.Yes)
                     {
                         var vm = new ArticleEditorVM(true);

@@ -22,7 +22,6 @@ using xprocs;
 
 namespace SolveVex.ViewModels.Bralador.EprdCases
 {
-   #region Properties
    public class EprdCaseEditorVM : ViewModelBase
    {
       #region Attributes
@@ -62,7 +61,7 @@ namespace SolveVex.ViewModels.Bralador.EprdCases
       Dictionary<string, string> _insuranceInstitutionNrSel;
       ObservableCollection<BraladorSurgeryEditorVM> _surgeries = new ObservableCollection<BraladorSurgeryEditorVM>();
       BraladorSurgeryEditorVM _actSurgery;
-      Visibility _opEditorVisiblilty = Visibility.Collapsed;
+      Visibility _opEditorVisibility = Visibility.Collapsed;
       #endregion
 
       #region Properties
@@ -949,15 +948,15 @@ namespace SolveVex.ViewModels.Bralador.EprdCases
       {
          get
          {
-            return this._opEditorVisiblilty;
+            return this._opEditorVisibility;
          }
          set
          {
-            if (this._opEditorVisiblilty == value)
+            if (this._opEditorVisibility == value)
             {
                return;
             }
-            this._opEditorVisiblilty = value;
+            this._opEditorVisibility = value;
             RaisePropertyChanged("OpEditorVisibility");
          }
       }
@@ -1084,7 +1083,7 @@ namespace SolveVex.ViewModels.Bralador.EprdCases
             {
                ActSurgery.Active = false;
             }
-            BraladorSurgeryEditorVM so = new BraladorSurgeryEditorVM()
+            BraladorSurgeryEditorVM newSurgery = new BraladorSurgeryEditorVM()
             {
                Id = Guid.NewGuid().ToString(),
                Header = String.Format("OP {0}", Surgeries.Count + 1),
@@ -1094,12 +1093,12 @@ namespace SolveVex.ViewModels.Bralador.EprdCases
             };
             // Activating the surgery's tab reports back here, so ActSurgery follows the tab the
             // user selects.
-            so.OnActivate += ActiveOpChanged;
-            Surgeries.Add(so);
+            newSurgery.OnActivate += ActiveOpChanged;
+            Surgeries.Add(newSurgery);
             // ActSurgery is assigned before Active is set, so the editor is visible for the new
             // surgery when its tab becomes active.
-            ActSurgery = so;
-            so.Active = true;
+            ActSurgery = newSurgery;
+            newSurgery.Active = true;
          }
       }
       /// <summary>
@@ -1112,23 +1111,23 @@ namespace SolveVex.ViewModels.Bralador.EprdCases
          if (ActSurgery != null && Surgeries.Count > 0)
          {
 
-            ObservableCollection<BraladorSurgeryEditorVM> so = Surgeries;
-            BraladorSurgeryEditorVM sa = ActSurgery;
+            ObservableCollection<BraladorSurgeryEditorVM> surgeries = Surgeries;
+            BraladorSurgeryEditorVM removedSurgery = ActSurgery;
             // wegen der Bindung einzeln löschen
             Surgeries = null;
-            so.Remove(sa);
+            surgeries.Remove(removedSurgery);
 
             // Ops. neu nummerieren
-            if (so.Count > 0)
+            if (surgeries.Count > 0)
             {
-               for (int i = 0; i < so.Count; i++)
+               for (int i = 0; i < surgeries.Count; i++)
                {
-                  so[i].Header = String.Format("OP {0}", i + 1);
-                  so[i].Number = i + 1;
+                  surgeries[i].Header = String.Format("OP {0}", i + 1);
+                  surgeries[i].Number = i + 1;
                }
             }
 
-            Surgeries = so;
+            Surgeries = surgeries;
 
             // erste Op. als Aktive zuweisen
             if (Surgeries.Count > 0)
@@ -1239,7 +1238,7 @@ namespace SolveVex.ViewModels.Bralador.EprdCases
                   if (DialogMessage.Show(Application.Current.MainWindow, msg,
                      Resources.Caption_Attention, MessageBoxButton.YesNo, MessageBoxImage.Question) != MessageBoxResult.Yes)
                   {
-                     write = false; ;
+                     write = false;
                   }
                }
 
@@ -1273,7 +1272,7 @@ namespace SolveVex.ViewModels.Bralador.EprdCases
                if (write)
                {
 
-                  var model = MappCaseViewModelToCaseModel(this);
+                  var model = MapCaseViewModelToCaseModel(this);
                   if (valid)
                   {
                      // ist der Fall soweit vollständig erfasst das die QS Prüfung durchlaufen werden kann ?
@@ -1363,10 +1362,8 @@ namespace SolveVex.ViewModels.Bralador.EprdCases
                   catch (Exception ex)
                   {
                      Trace.WriteLine(AppFunctions.GetTraceMessage("ERROR", AppFunctions.GetExceptionText(ex)));
-                     // The outer msg holds the completeness question; the error text gets its own name.
-                     string errMsg = Resources.ErrMsg_ErrorOccures;
                      DialogMessage dia = new DialogMessage(Application.Current.MainWindow,
-                                          errMsg, Resources.Caption_Attention, MessageBoxButton.OK, MessageBoxImage.Error);
+                                          Resources.ErrMsg_ErrorOccures, Resources.Caption_Attention, MessageBoxButton.OK, MessageBoxImage.Error);
                      dia.ShowDialog();
                      return;
                   }
@@ -1415,7 +1412,7 @@ namespace SolveVex.ViewModels.Bralador.EprdCases
       /// have exactly these forms. CreationDate and ChangeDate must be non-null, or ParseExact
       /// throws. Release and transfer dates may be empty and then map to null.
       /// </summary>
-      private EprdCaseModelClient MappCaseViewModelToCaseModel(EprdCaseEditorVM viewModel)
+      private EprdCaseModelClient MapCaseViewModelToCaseModel(EprdCaseEditorVM viewModel)
       {
          EprdCaseModelClient model = new EprdCaseModelClient()
          {
@@ -1509,7 +1506,7 @@ namespace SolveVex.ViewModels.Bralador.EprdCases
       #endregion
 
 
-      #region Commom
+      #region Common
       /// <summary>
       /// Checks run in order and the first failure is returned as the message. An empty string
       /// means the object is valid.
@@ -1703,5 +1700,4 @@ namespace SolveVex.ViewModels.Bralador.EprdCases
       #endregion
 
    }
-   #endregion
 }

@@ -20,10 +20,7 @@ namespace SolveVex.Views.Eprd.EprdCases
             if (e.Key == Key.Return)
             {
                 btnStartSearch.Focus();
-                if (sender is TextBox)
-                {
-                    (sender as TextBox)?.Focus();
-                }
+                (sender as TextBox)?.Focus();
                 // Unlike the editor, the key is not marked handled.
                 btnStartSearch.Command.Execute(null);
             }
