@@ -22,8 +22,7 @@ namespace SolveVex.Helper
             var binding = new WebHttpBinding();
             myChannelFactory = new ChannelFactory<IEprdEditService>(binding, endpoint);
             myChannelFactory.Endpoint.Behaviors.Add(new WebHttpBehavior());
-            var channel = myChannelFactory.CreateChannel();
-            return channel;
+            return myChannelFactory.CreateChannel();
         }
 
         public static JsonResult ExecuteCommand(JsonCommand cmd)
@@ -33,10 +32,10 @@ namespace SolveVex.Helper
             {
                 // Encryption must run before the command is serialized, so the encrypted form is what
                 // gets sent. The value it returns is needed to decrypt this call's result.
-                var tmpPw = CommandHelper.EncryptCommand(cmd);
+                var commandKey = CommandHelper.EncryptCommand(cmd);
                 var result = JsonConvert.DeserializeObject<JsonResult>(channel.ExecuteCommand(JsonConvert.SerializeObject(cmd)));
                 // The result is decrypted in place, using the value returned for this command.
-                CommandHelper.DecryptResult(result, tmpPw);
+                CommandHelper.DecryptResult(result, commandKey);
                 // Closing the factory closes the channel it made.
                 channelFactory.Close();
                 return result;

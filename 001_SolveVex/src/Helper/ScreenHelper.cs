@@ -9,7 +9,7 @@ namespace SolveVex.Helper
         /// Returns the primary screen size in physical pixels. SystemParameters reports
         /// device-independent units, so at a scale factor of 1.25 a width of 1536 becomes 1920.
         /// </summary>
-        public static Size GetPrimSreenRes()
+        public static Size GetPrimScreenRes()
         {
             // Requires the main window to be shown and attached to a presentation source; before
             // that, FromVisual gives no source and this line throws.
@@ -20,8 +20,7 @@ namespace SolveVex.Helper
             double width = SystemParameters.PrimaryScreenWidth * dpiFactorX;
             double height = SystemParameters.PrimaryScreenHeight * dpiFactorY;
 
-            var rt = new Size(width, height);
-            return rt;
+            return new Size(width, height);
         }
     }
 }

@@ -311,9 +311,8 @@ namespace SolveVex.Models
             // on the user. It requires Application.Current to be non-null.
             Application.Current.Dispatcher.Invoke(() =>
             {
-                string msg = Resources.ErrMsg_ErrorOccures;
                 DialogMessage dlg = new DialogMessage(Application.Current.MainWindow,
-                                                      msg,
+                                                      Resources.ErrMsg_ErrorOccures,
                                                       Resources.Caption_Attention,
                                                       MessageBoxButton.OK,
                                                       MessageBoxImage.Error);
@@ -329,9 +328,8 @@ namespace SolveVex.Models
             Trace.WriteLine(AppFunctions.GetTraceMessage("ERROR", message + "\r\n" + error));
             Application.Current.Dispatcher.Invoke(() =>
             {
-                string msg = Resources.ErrMsg_ErrorOccures;
                 DialogMessage dlg = new DialogMessage(Application.Current.MainWindow,
-                    msg,
+                    Resources.ErrMsg_ErrorOccures,
                     Resources.Caption_Attention,
                     MessageBoxButton.OK,
                     MessageBoxImage.Error);
@@ -348,9 +346,8 @@ namespace SolveVex.Models
             Trace.WriteLine(AppFunctions.GetTraceMessage("ERROR", LastError + "\r\n" + LastErrorDetails));
             Application.Current.Dispatcher.Invoke(() =>
             {
-                string msg = Resources.ErrMsg_ErrorOccures;
                 DialogMessage dlg = new DialogMessage(Application.Current.MainWindow,
-                    msg,
+                    Resources.ErrMsg_ErrorOccures,
                     Resources.Caption_Attention,
                     MessageBoxButton.OK,
                     MessageBoxImage.Error);

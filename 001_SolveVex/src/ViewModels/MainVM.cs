@@ -118,11 +118,11 @@ namespace SolveVex.ViewModels {
             }
         }
 
-        private bool _fullScrenn;
+        private bool _fullScreen;
         public bool FullScreen {
-            get { return _fullScrenn; }
+            get { return _fullScreen; }
             set {
-                _fullScrenn = value;
+                _fullScreen = value;
                 RaisePropertyChanged("FullScreen");
             }
         }
@@ -714,8 +714,8 @@ namespace SolveVex.ViewModels {
 
         public void CmdInfoExecute(object source) {
             MandantModelClient mcl = new MandantModelClient();
-            int updateResult = mcl.Read();
-            if (updateResult < 0) {
+            int readResult = mcl.Read();
+            if (readResult < 0) {
                 MainModel.Instance.HandleError("Fehler beim Lesen der Mandanten-Daten.", new Exception(mcl.LastErrorMessage, new Exception(mcl.LastErrorMessageDetails)));
                 return;
             }

@@ -246,11 +246,11 @@ namespace SolveVex.ViewModels.Shared
                 };
 
                 // Order of Idents matters: the first becomes primary (1), all later ones 0.
-                int i = 1;
+                int isPrimary = 1;
                 foreach (string ident in Idents)
                 { // first ident must have 1 (primary)
-                    model.Idents.Add(new ProductIdentModel() { Ident = ident, IsPrimary = i });
-                    i = 0; // secondary... 
+                    model.Idents.Add(new ProductIdentModel() { Ident = ident, IsPrimary = isPrimary });
+                    isPrimary = 0; // secondary... 
                 }
 
                 int result = 0;

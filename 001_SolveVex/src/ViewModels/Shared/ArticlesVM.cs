@@ -221,8 +221,7 @@ namespace SolveVex.ViewModels.Shared
             {
                 try
                 {
-                    string msg = Resources.Question_Delete;
-                    DialogMessage dlg = new DialogMessage(Application.Current.MainWindow, msg, Resources.Caption_Attention, MessageBoxButton.YesNo, MessageBoxImage.Asterisk);
+                    DialogMessage dlg = new DialogMessage(Application.Current.MainWindow, Resources.Question_Delete, Resources.Caption_Attention, MessageBoxButton.YesNo, MessageBoxImage.Asterisk);
                     // Anything but an explicit Yes aborts the delete.
                     if (dlg.ShowDialog() != true)
                         return;

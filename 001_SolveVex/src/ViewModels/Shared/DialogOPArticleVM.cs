@@ -138,11 +138,9 @@ namespace SolveVex.ViewModels.Shared
                     // new producer is stored without refreshing the keys.
                     if (producersKeyCodes.Any())
                     {
-                        var producersKeyCodesFirst = producersKeyCodes.First();
-
                         // If we have a new producer: Update keys,
                         // and re-populate the ComboBox item collection
-                        if (!producersKeyCodesFirst.Value.Keys.Contains(_producer))
+                        if (!producersKeyCodes.First().Value.Keys.Contains(_producer))
                         {
                             // UpdateKeys must run before GetKeyCodes, otherwise the combo box
                             // would be filled again from the stale cache.

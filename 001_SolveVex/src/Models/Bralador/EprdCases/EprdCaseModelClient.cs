@@ -330,78 +330,78 @@ namespace SolveVex.Models.Bralador.EprdCases
         /// </summary>
         public string ConvertToPrintXml()
         {
-            var diterminterText = new System.Xml.XmlDocument();
+            var printXmlDoc = new System.Xml.XmlDocument();
             try
             {
-                diterminterText.InnerXml = "<?xml version=\"1.0\" encoding=\"utf-8\" ?><fall></fall>";
-                var fallNode = diterminterText.DocumentElement;
+                printXmlDoc.InnerXml = "<?xml version=\"1.0\" encoding=\"utf-8\" ?><fall></fall>";
+                var fallNode = printXmlDoc.DocumentElement;
 
                 var basisdatenNode = XmlFunctions.AddChildElement(fallNode, "basisdaten");
-                var value = "erstelltam";
-                var node = XmlFunctions.AddChildElement(basisdatenNode, value);
+                var elementName = "erstelltam";
+                var node = XmlFunctions.AddChildElement(basisdatenNode, elementName);
                 // Dates are fixed to the format dd.MM.yyyy, for example 07.03.2021.
                 node.InnerText = CreationTS.ToString("dd.MM.yyyy");
                 // If no typist matches FkTypist, the "username" element is still written but left
                 // empty, so the layout stays the same.
                 var typists = MainModel.Instance.Typists.Where(x => x.Id == FkTypist).ToArray();
-                value = "username";
-                node = XmlFunctions.AddChildElement(basisdatenNode, value);
+                elementName = "username";
+                node = XmlFunctions.AddChildElement(basisdatenNode, elementName);
                 if (typists.Any())
                 {
                     node.InnerText = typists.First().Name;
                 }
-                value = "khintkennz";
-                node = XmlFunctions.AddChildElement(basisdatenNode, value);
+                elementName = "khintkennz";
+                node = XmlFunctions.AddChildElement(basisdatenNode, elementName);
                 node.InnerText = KISCaseNr;
-                value = "aufndatum";
-                node = XmlFunctions.AddChildElement(basisdatenNode, value);
+                elementName = "aufndatum";
+                node = XmlFunctions.AddChildElement(basisdatenNode, elementName);
                 node.InnerText = EntryDate.ToString("dd.MM.yyyy");
-                value = "kkpat";
-                node = XmlFunctions.AddChildElement(basisdatenNode, value);
+                elementName = "kkpat";
+                node = XmlFunctions.AddChildElement(basisdatenNode, elementName);
                 node.InnerText = InsuranceInstitutionNr;
-                value = "vnrpat";
-                node = XmlFunctions.AddChildElement(basisdatenNode, value);
+                elementName = "vnrpat";
+                node = XmlFunctions.AddChildElement(basisdatenNode, elementName);
                 node.InnerText = InsuranceNr;
-                value = "gebdatumpat";
-                node = XmlFunctions.AddChildElement(basisdatenNode, value);
+                elementName = "gebdatumpat";
+                node = XmlFunctions.AddChildElement(basisdatenNode, elementName);
                 node.InnerText = Birthday.ToString("dd.MM.yyyy");
-                value = "geschlecht";
-                node = XmlFunctions.AddChildElement(basisdatenNode, value);
+                elementName = "geschlecht";
+                node = XmlFunctions.AddChildElement(basisdatenNode, elementName);
                 node.InnerText = MainModel.Instance.GetKeyDescription("Geschlecht", SexCode, false);
-                value = "ewreg";
-                node = XmlFunctions.AddChildElement(basisdatenNode, value);
+                elementName = "ewreg";
+                node = XmlFunctions.AddChildElement(basisdatenNode, elementName);
                 // Only the value 1 counts as consent. Any other value, including 0, prints "Nein".
                 node.InnerText = AssentReg == 1 ? "Ja" : "Nein";
-                value = "ewspei";
-                node = XmlFunctions.AddChildElement(basisdatenNode, value);
+                elementName = "ewspei";
+                node = XmlFunctions.AddChildElement(basisdatenNode, elementName);
                 node.InnerText = AssentSave == 1 ? "Ja" : "Nein";
-                value = "ewfrueh";
-                node = XmlFunctions.AddChildElement(basisdatenNode, value);
+                elementName = "ewfrueh";
+                node = XmlFunctions.AddChildElement(basisdatenNode, elementName);
                 node.InnerText = AssentWarn == 1 ? "Ja" : "Nein";
-                value = "ewkhaw";
-                node = XmlFunctions.AddChildElement(basisdatenNode, value);
+                elementName = "ewkhaw";
+                node = XmlFunctions.AddChildElement(basisdatenNode, elementName);
                 node.InnerText = AssentStat == 1 ? "Ja" : "Nein";
 
                 foreach (var surgery in Surgeries)
                 {
                     var operationNode = XmlFunctions.AddChildElement(fallNode, "operation");
-                    value = "lfdnr";
-                    node = XmlFunctions.AddChildElement(operationNode, value);
+                    elementName = "lfdnr";
+                    node = XmlFunctions.AddChildElement(operationNode, elementName);
                     node.InnerText = surgery.Number.ToString();
-                    value = "opdatum";
-                    node = XmlFunctions.AddChildElement(operationNode, value);
+                    elementName = "opdatum";
+                    node = XmlFunctions.AddChildElement(operationNode, elementName);
                     node.InnerText = surgery.SurgeryDate.ToString("dd.MM.yyyy");
-                    value = "gelenk";
-                    node = XmlFunctions.AddChildElement(operationNode, value);
+                    elementName = "gelenk";
+                    node = XmlFunctions.AddChildElement(operationNode, elementName);
                     node.InnerText = MainModel.Instance.GetKeyDescription("Gelenk", surgery.JointCode, false);
-                    value = "seite";
-                    node = XmlFunctions.AddChildElement(operationNode, value);
+                    elementName = "seite";
+                    node = XmlFunctions.AddChildElement(operationNode, elementName);
                     node.InnerText = MainModel.Instance.GetKeyDescription("Seite", surgery.SideCode, false);
-                    value = "arteingriff";
-                    node = XmlFunctions.AddChildElement(operationNode, value);
+                    elementName = "arteingriff";
+                    node = XmlFunctions.AddChildElement(operationNode, elementName);
                     node.InnerText = MainModel.Instance.GetKeyDescription("EingriffArt", surgery.SurgeryTypeCode, false);
-                    value = "vorop";
-                    node = XmlFunctions.AddChildElement(operationNode, value);
+                    elementName = "vorop";
+                    node = XmlFunctions.AddChildElement(operationNode, elementName);
                     // The key table depends on the joint. JointCode "1" uses the hip table and "2"
                     // the knee table. For any other joint the lookup runs with an empty key word.
                     var keyWord = "";
@@ -420,8 +420,8 @@ namespace SolveVex.Models.Bralador.EprdCases
                         }
                         node.InnerText = MainModel.Instance.GetKeyDescription(keyWord, surgery.PreOpCode, false);
                     }
-                    value = "reopgrund";
-                    node = XmlFunctions.AddChildElement(operationNode, value);
+                    elementName = "reopgrund";
+                    node = XmlFunctions.AddChildElement(operationNode, elementName);
                     // keyWord must be reset here. Otherwise a joint not handled below would reuse
                     // the pre-op table chosen above.
                     keyWord = "";
@@ -441,8 +441,8 @@ namespace SolveVex.Models.Bralador.EprdCases
                         }
                         node.InnerText = MainModel.Instance.GetKeyDescription(keyWord, surgery.ReOpCode, false);
                     }
-                    value = "zweizeitwechsel";
-                    node = XmlFunctions.AddChildElement(operationNode, value);
+                    elementName = "zweizeitwechsel";
+                    node = XmlFunctions.AddChildElement(operationNode, elementName);
                     // TwiceTimeChange is converted to a string for the lookup only when it is set.
                     // When it is null, the element stays empty.
                     if (surgery.TwiceTimeChange != null)
@@ -450,8 +450,8 @@ namespace SolveVex.Models.Bralador.EprdCases
                         node.InnerText = MainModel.Instance.GetKeyDescription("Zweizeitwechsel",
                             surgery.TwiceTimeChange.ToString(), false);
                     }
-                    value = "asa";
-                    node = XmlFunctions.AddChildElement(operationNode, value);
+                    elementName = "asa";
+                    node = XmlFunctions.AddChildElement(operationNode, elementName);
                     node.InnerText = MainModel.Instance.GetKeyDescription("ASA", surgery.AsaCode, false);
 
                     if (surgery.Articles.Any())
@@ -462,26 +462,26 @@ namespace SolveVex.Models.Bralador.EprdCases
                             // lfdnr_operation repeats surgery.Number to tie each article to its
                             // operation.
                             var artikelNode = XmlFunctions.AddChildElement(fallNode, "opartikel");
-                            value = "lfdnr_operation";
-                            node = XmlFunctions.AddChildElement(artikelNode, value);
+                            elementName = "lfdnr_operation";
+                            node = XmlFunctions.AddChildElement(artikelNode, elementName);
                             node.InnerText = surgery.Number.ToString();
-                            value = "lfdnr";
-                            node = XmlFunctions.AddChildElement(artikelNode, value);
+                            elementName = "lfdnr";
+                            node = XmlFunctions.AddChildElement(artikelNode, elementName);
                             node.InnerText = article.PositionNr.ToString();
-                            value = "artikelnr";
-                            node = XmlFunctions.AddChildElement(artikelNode, value);
+                            elementName = "artikelnr";
+                            node = XmlFunctions.AddChildElement(artikelNode, elementName);
                             node.InnerText = article.ArticleNr;
-                            value = "artikeltyp";
-                            node = XmlFunctions.AddChildElement(artikelNode, value);
+                            elementName = "artikeltyp";
+                            node = XmlFunctions.AddChildElement(artikelNode, elementName);
                             node.InnerText = MainModel.Instance.GetKeyDescription("ArtikelTyp", article.ArticleTypeCode, false);
-                            value = "hersteller";
-                            node = XmlFunctions.AddChildElement(artikelNode, value);
+                            elementName = "hersteller";
+                            node = XmlFunctions.AddChildElement(artikelNode, elementName);
                             node.InnerText = MainModel.Instance.GetKeyDescription("Hersteller", article.ProducerCode, false);
-                            value = "bezeichnung";
-                            node = XmlFunctions.AddChildElement(artikelNode, value);
+                            elementName = "bezeichnung";
+                            node = XmlFunctions.AddChildElement(artikelNode, elementName);
                             node.InnerText = article.Description;
-                            value = "charge";
-                            node = XmlFunctions.AddChildElement(artikelNode, value);
+                            elementName = "charge";
+                            node = XmlFunctions.AddChildElement(artikelNode, elementName);
                             node.InnerText = article.Lot;
                         }
                     }
@@ -491,30 +491,30 @@ namespace SolveVex.Models.Bralador.EprdCases
                         // lfdnr_operation filled. This way every operation appears in the article
                         // list of the printout.
                         var artikelNode = XmlFunctions.AddChildElement(fallNode, "opartikel");
-                        value = "lfdnr_operation";
-                        node = XmlFunctions.AddChildElement(artikelNode, value);
+                        elementName = "lfdnr_operation";
+                        node = XmlFunctions.AddChildElement(artikelNode, elementName);
                         node.InnerText = surgery.Number.ToString();
-                        value = "lfdnr";
-                        node = XmlFunctions.AddChildElement(artikelNode, value);
+                        elementName = "lfdnr";
+                        node = XmlFunctions.AddChildElement(artikelNode, elementName);
                         node.InnerText = "";
-                        value = "artikelnr";
-                        node = XmlFunctions.AddChildElement(artikelNode, value);
+                        elementName = "artikelnr";
+                        node = XmlFunctions.AddChildElement(artikelNode, elementName);
                         node.InnerText = "";
-                        value = "artikeltyp";
-                        node = XmlFunctions.AddChildElement(artikelNode, value);
+                        elementName = "artikeltyp";
+                        node = XmlFunctions.AddChildElement(artikelNode, elementName);
                         node.InnerText = "";
-                        value = "hersteller";
-                        node = XmlFunctions.AddChildElement(artikelNode, value);
+                        elementName = "hersteller";
+                        node = XmlFunctions.AddChildElement(artikelNode, elementName);
                         node.InnerText = "";
-                        value = "bezeichnung";
-                        node = XmlFunctions.AddChildElement(artikelNode, value);
+                        elementName = "bezeichnung";
+                        node = XmlFunctions.AddChildElement(artikelNode, elementName);
                         node.InnerText = "";
-                        value = "charge";
-                        node = XmlFunctions.AddChildElement(artikelNode, value);
+                        elementName = "charge";
+                        node = XmlFunctions.AddChildElement(artikelNode, elementName);
                         node.InnerText = "";
                     }
                 }
-                return diterminterText.InnerXml;
+                return printXmlDoc.InnerXml;
             }
             catch (System.Exception ex)
             {

@@ -178,7 +178,7 @@ namespace SolveVex.ViewModels.Bralador.BraladorDisclosures
             this.SearchGroup = new BraladorSearchDisclosuresVM("optNamePat", "optPatVersNr", "optAuftragsNr");
             // The row-selection event drives the CanExecute refresh of the commands that depend on
             // the selected row.
-            this.SearchGroup.OnSelectedRowChanged += this.OnSelectedCaseChanged;
+            this.SearchGroup.OnSelectedRowChanged += this.OnSelectedDisclosureChanged;
 
             // init search result grid
             this.ActiveGridPage = new BraladorSearchDisclosuresPage { DataContext = this };
@@ -414,9 +414,8 @@ namespace SolveVex.ViewModels.Bralador.BraladorDisclosures
             {
                 if (this.SearchGroup.SelectedRow != null)
                 {
-                    var question = Resources.Question_Delete;
                     // Deletion requires an explicit "Yes". Closing the dialog counts as a refusal.
-                    var dlg = new DialogMessage(System.Windows.Application.Current.MainWindow, question, Resources.Caption_Attention, System.Windows.MessageBoxButton.YesNo, System.Windows.MessageBoxImage.Asterisk);
+                    var dlg = new DialogMessage(System.Windows.Application.Current.MainWindow, Resources.Question_Delete, Resources.Caption_Attention, System.Windows.MessageBoxButton.YesNo, System.Windows.MessageBoxImage.Asterisk);
                     if (dlg.ShowDialog() != true)
                     {
                         return;
@@ -617,7 +616,7 @@ namespace SolveVex.ViewModels.Bralador.BraladorDisclosures
         /// RelayCommand does not re-query CanExecute by itself when the selection changes, so each
         /// dependent command is notified explicitly.
         /// </summary>
-        private void OnSelectedCaseChanged()
+        private void OnSelectedDisclosureChanged()
         {
             (this.CmdShowDisclosuresForTransfer as RelayCommand)?.RaiseCanExecuteChanged();
             (this.CmdShowArchiveDisclosures as RelayCommand)?.RaiseCanExecuteChanged();
@@ -743,14 +742,14 @@ namespace SolveVex.ViewModels.Bralador.BraladorDisclosures
             // NamePat holds the whole address block, one line per row. Windows line endings are
             // normalized first so that "\r\n" and "\n" split the same way. For example,
             // "Name\r\nStreet 1\nTown" yields 3 lines.
-            var addres = model.NamePat.Replace("\r\n", "\n").Split('\n');
+            var addressLines = model.NamePat.Replace("\r\n", "\n").Split('\n');
             // The template has exactly five address slots. Unused slots become empty strings so no
             // placeholder text is printed. Lines beyond the fifth are not printed.
-            xamlTemplate = xamlTemplate.Replace("[adressdaten1]", addres.Length > 0 ? EscapeXmlText(addres[0]) : "");
-            xamlTemplate = xamlTemplate.Replace("[adressdaten2]", addres.Length > 1 ? EscapeXmlText(addres[1]) : "");
-            xamlTemplate = xamlTemplate.Replace("[adressdaten3]", addres.Length > 2 ? EscapeXmlText(addres[2]) : "");
-            xamlTemplate = xamlTemplate.Replace("[adressdaten4]", addres.Length > 3 ? EscapeXmlText(addres[3]) : "");
-            xamlTemplate = xamlTemplate.Replace("[adressdaten5]", addres.Length > 4 ? EscapeXmlText(addres[4]) : "");
+            xamlTemplate = xamlTemplate.Replace("[adressdaten1]", addressLines.Length > 0 ? EscapeXmlText(addressLines[0]) : "");
+            xamlTemplate = xamlTemplate.Replace("[adressdaten2]", addressLines.Length > 1 ? EscapeXmlText(addressLines[1]) : "");
+            xamlTemplate = xamlTemplate.Replace("[adressdaten3]", addressLines.Length > 2 ? EscapeXmlText(addressLines[2]) : "");
+            xamlTemplate = xamlTemplate.Replace("[adressdaten4]", addressLines.Length > 3 ? EscapeXmlText(addressLines[3]) : "");
+            xamlTemplate = xamlTemplate.Replace("[adressdaten5]", addressLines.Length > 4 ? EscapeXmlText(addressLines[4]) : "");
 
             // The template must have a FlowDocument as its root element. Otherwise the cast gives
             // null and the paginator cast below throws, which the caller reports as a print error.

@@ -46,7 +46,7 @@ namespace SolveVex.ViewModels.Bralador.BraladorRevocations
         {
             // The three strings are passed unchanged to the search view model as its option names.
             this.SearchGroup = new BraladorSearchRevocationsVM("optPatVersNr", "optPatKK", "optGebDatum");
-            this.SearchGroup.OnSelectedRowChanged += OnSelectedCaseChanged;
+            this.SearchGroup.OnSelectedRowChanged += OnSelectedRevocationChanged;
 
             this.ActiveGridPage = new BraladorSearchRevocationsPage() { DataContext = this };
             this.CmdShowRevocations = new RelayCommand(CmdShowRevocationsExecute);
@@ -360,8 +360,7 @@ namespace SolveVex.ViewModels.Bralador.BraladorRevocations
             {
                 if (this.SearchGroup.SelectedRow != null)
                 {
-                    string msg = Resources.Question_Delete;
-                    if (new DialogMessage(Application.Current.MainWindow, msg, Resources.Caption_Attention, MessageBoxButton.YesNo, MessageBoxImage.Asterisk).ShowDialog() == true)
+                    if (new DialogMessage(Application.Current.MainWindow, Resources.Question_Delete, Resources.Caption_Attention, MessageBoxButton.YesNo, MessageBoxImage.Asterisk).ShowDialog() == true)
                     {
                         // Only the Id is set before Delete. Any negative return counts as failure
                         // and leaves the list as it is. The list is searched again only after a
@@ -462,7 +461,7 @@ namespace SolveVex.ViewModels.Bralador.BraladorRevocations
         /// <summary>
         /// Event, der von BraladorSearchRevocationsVM aus aufgerufen wird, wenn sich die Auswahl in Übersichts-Grid ändert
         /// </summary>
-        private void OnSelectedCaseChanged()
+        private void OnSelectedRevocationChanged()
         {
             (CmdShowRevocationsForTransfer as RelayCommand)?.RaiseCanExecuteChanged();
             (CmdShowArchiveRevocations as RelayCommand)?.RaiseCanExecuteChanged();
@@ -518,10 +517,10 @@ namespace SolveVex.ViewModels.Bralador.BraladorRevocations
         {
             // If the typist Id is not among the known typists, "?" is shown instead of a name. A
             // duplicate Id takes the first match.
-            var typistDatabase = MainVM.Instance.Typists.Where(x => x.Id == typistId).ToArray();
-            if (typistDatabase.Any())
+            var typists = MainVM.Instance.Typists.Where(x => x.Id == typistId).ToArray();
+            if (typists.Any())
             {
-                return typistDatabase.First().Name;
+                return typists.First().Name;
             }
             else
             {
@@ -529,27 +528,27 @@ namespace SolveVex.ViewModels.Bralador.BraladorRevocations
             }
         }
 
-        private BraladorRevocationEditorVM MapRevocationDataToRevocationEditorModel(EprdRevocModelClient caseModel)
+        private BraladorRevocationEditorVM MapRevocationDataToRevocationEditorModel(EprdRevocModelClient revocationModel)
         {
             BraladorRevocationEditorVM result = new BraladorRevocationEditorVM()
             {
-                Id = caseModel.Id,
-                CreatorId = caseModel.FkTypist,
-                CreatorDisplayName = GetTypistText(caseModel.FkTypist),
-                CreationDate = caseModel.CreationTS.ToString("dd.MM.yyyy HH:mm:ss"),
-                ChangeDate = caseModel.ChangeTS?.ToString("dd.MM.yyyy HH:mm:ss"),
-                ReleaseDate = caseModel.ReleaseTS?.ToString("dd.MM.yyyy HH:mm:ss"),
-                TransferDate = caseModel.TransferTS?.ToString("dd.MM.yyyy HH:mm:ss"),
-                State = caseModel.State,
+                Id = revocationModel.Id,
+                CreatorId = revocationModel.FkTypist,
+                CreatorDisplayName = GetTypistText(revocationModel.FkTypist),
+                CreationDate = revocationModel.CreationTS.ToString("dd.MM.yyyy HH:mm:ss"),
+                ChangeDate = revocationModel.ChangeTS?.ToString("dd.MM.yyyy HH:mm:ss"),
+                ReleaseDate = revocationModel.ReleaseTS?.ToString("dd.MM.yyyy HH:mm:ss"),
+                TransferDate = revocationModel.TransferTS?.ToString("dd.MM.yyyy HH:mm:ss"),
+                State = revocationModel.State,
 
-                InsuranceInstitutionNr = caseModel.InsuranceInstitutionNr,
-                InsuranceNr = caseModel.InsuranceNr,
-                Birthday = caseModel.Birthday.ToString("dd.MM.yyyy"),
-                Sex = caseModel.SexCode,
-                AssentReg = caseModel.AssentReg,
-                AssentWarn = caseModel.AssentWarn,
-                AssentSave = caseModel.AssentSave,
-                AssentStat = caseModel.AssentStat,
+                InsuranceInstitutionNr = revocationModel.InsuranceInstitutionNr,
+                InsuranceNr = revocationModel.InsuranceNr,
+                Birthday = revocationModel.Birthday.ToString("dd.MM.yyyy"),
+                Sex = revocationModel.SexCode,
+                AssentReg = revocationModel.AssentReg,
+                AssentWarn = revocationModel.AssentWarn,
+                AssentSave = revocationModel.AssentSave,
+                AssentStat = revocationModel.AssentStat,
             };
 
             return result;
